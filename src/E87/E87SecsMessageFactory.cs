@@ -1,0 +1,167 @@
+using Aitex.Core.Util;
+using SecsGem.Core.SecsEnumData;
+using SecsGem.Core.Utility;
+using SecsGem.Hsms.Core;
+using SecsGem.Core.ItemModel;
+using System.Collections.Generic;
+using SecsGem.Core.Application.E87;
+
+namespace SecsGem.Core.Application.E87
+{
+    /// <summary>
+    /// 创建Secs E87消息的工厂
+    /// </summary>
+    public class E87SecsMessageFactory
+    {
+        /// <summary>
+        /// 创建s3f17的回复消息
+        /// </summary>
+        /// <param name="moduleName">发送消息的模块名称</param>
+        /// <param name="sender">发送消息的请求头部</param>
+        /// <param name="CAACK">回复的状态</param>
+        /// <param name="reason">说明字段</param>
+        /// <returns></returns>
+        public static SecsMessage CreateS3F17ReplyMessage(string moduleName, SecsMessageHeader sender, SecsCAACK CAACK,string reason)
+        {
+            // S3F17, S3F25 and S3F31 share one body shape, so all three go through the common
+            // CAACK-plus-reason builder below.
+            return CreateReplyMessageWithCaackAndReason(moduleName,sender, CAACK, reason);
+        }
+        /// <summary>
+        /// 创建S3F25的回复消息
+        /// </summary>
+        /// <param name="moduleName">发送消息的模块名称</param>
+        /// <param name="sender"> 发送需要回复消息的请求头部</param>
+        /// <param name="CAACK">回复的状态</param>
+        /// <param name="reason">说明的内容</param>
+        /// <returns></returns>
+        public static SecsMessage CreateS3F25ReplyMessage(string moduleName, SecsMessageHeader sender, SecsCAACK CAACK, string reason)
+        {
+            return CreateReplyMessageWithCaackAndReason(moduleName,sender, CAACK, reason);
+        }
+
+        /// <summary>
+        /// 创建S3F29的回复消息,回复的consisten  Lable必须和传输来的消息一样
+        /// </summary>
+        /// <param name="moduleName">模块名称</param>
+        /// <param name="sender">发送的s3f29的消息头</param>
+        /// <param name="CAAK">CAACK的值</param>
+        /// <param name="carrierId">发送的Carrier的id</param>
+        /// <param name="reason">特殊说明</param>
+        /// <returns></returns>
+        public static SecsMessage CreateS3F29ReplyMessage(string moduleName, SecsMessageHeader sender,
+            SecsCAACK CAAK, string carrierId,string reason)
+        {
+            // The reply header is built from the request header so the host can match the reply to
+            // its S3F29 by system bytes.
+            var header = SecsMessageHeaderBuilder.Instance.BuilderReplyHeader(sender);
+            Item topItem = new ListItem();
+            // The carrier id is echoed back as the first element, ahead of the CAACK and error
+            // list.
+            Item firstItem = new StringItem(DataFormat.CH,carrierId,SecsGemDataUtil.GetEncoding(moduleName));
+            topItem.AddItem(firstItem);
+            var secondItem = CreateReplyMessageWithCaackAndReasonItem(moduleName,CAAK, reason);
+            topItem.AddItem(secondItem);
+
+            return new SecsMessage(header, topItem, false);
+        }
+
+        /// <summary>
+        /// 创建s3f31的回复消息
+        /// </summary>
+        /// <param name="moduleName">发送消息的模块名称</param>
+        /// <param name="sender">发送消息的请求头部</param>
+        /// <param name="CAACK">回复的状态</param>
+        /// <param name="reason">表明错误的原因</param>
+        /// <returns></returns>
+        public static SecsMessage CreateS3F31ReplyMessage(string moduleName, SecsMessageHeader sender, SecsCAACK CAACK, string reason)
+        {
+            return CreateReplyMessageWithCaackAndReason(moduleName,sender, CAACK, reason);
+        }
+
+        /// <summary>
+        /// CAACK和REASON 消息回复消息生成函数
+        /// </summary>
+        /// <param name="moduleName">模块名称</param>
+        /// <param name="sender">消息头部</param>
+        /// <param name="CAACK">回复的CAACK</param>
+        /// <param name="reason">特殊说明</param>
+        /// <returns></returns>
+        private static SecsMessage CreateReplyMessageWithCaackAndReason(string moduleName, SecsMessageHeader sender,SecsCAACK CAACK,string reason)
+        {
+            var header = SecsMessageHeaderBuilder.Instance.BuilderReplyHeader(sender);
+            var item = CreateReplyMessageWithCaackAndReasonItem(moduleName,CAACK, reason);
+            return new SecsMessage(header, item, false);
+        }
+        //S3F27项目的回复
+        public static SecsMessage CreateS3F27ReplyMessage(string moduleName, SecsMessageHeader sender,List<int> errLpIds,List<int> errCodes, List<string> errMsgs)
+        {
+            // The error lists are walked by the index of errLpIds, so errCodes and errMsgs must
+            // hold at least as many entries or the loop throws.
+            var header = SecsMessageHeaderBuilder.Instance.BuilderReplyHeader(sender);//回复使用源消息的 system bytes
+            SecsCAACK caack = SecsCAACK.AllAcknowledged;
+            // Any entry in errLpIds turns the whole reply into InvalidData; an empty list gives
+            // AllAcknowledged with an empty error list.
+            if (errLpIds.Count != 0)//有错误
+            {
+                caack = SecsCAACK.InvalidData;
+            }
+            Item ListItem = new ListItem();
+
+            //添加处理
+            Item ckakItem = new ByteItem((byte)caack);
+            ListItem.AddItem(ckakItem);
+
+            Item errListItem = new ListItem();
+            // Each error adds three flat items (port id, code, message) to one list, so a reply
+            // with 2 errors holds 6 items and no inner lists.
+            for(int idx=0;idx<errLpIds.Count;idx++)
+            {
+                Item loadportIdItem = new IntItem(errLpIds[idx]);
+                errListItem.AddItem(loadportIdItem);
+                Item errCodeItem = new IntItem(errCodes[idx]);
+                errListItem.AddItem(errCodeItem);
+                Item errMsgItem = new StringItem( DataFormat.CH, errMsgs[idx] ,SecsGemDataUtil.GetEncoding(moduleName));
+                errListItem.AddItem(errMsgItem);
+
+            }
+
+            ListItem.AddItem(errListItem);
+            return new SecsMessage(header, ListItem, false);
+        }
+        /// <summary>
+        /// CAACK和REASON 消息回复消息生成函数
+        /// </summary>
+        /// <param name="moduleName">模块名称</param>
+        /// <param name="CAACK">回复的CAACK</param>
+        /// <param name="reason">特殊说明</param>
+        /// <returns></returns>
+        private static Item CreateReplyMessageWithCaackAndReasonItem(string moduleName,SecsCAACK CAACK, string reason)
+        {
+            Item root = new ListItem();
+            Item CAACKItem = new ByteItem((byte)CAACK);
+            root.AddItem(CAACKItem);
+            // The second element is always present, as an empty list when acknowledged and holding
+            // one code/reason pair otherwise.
+            root.AddList();
+            // Any CAACK other than AllAcknowledged reports the same REJECTED_ACKNOWLEDGE code, and
+            // the given reason is the only thing that tells the cases apart.
+            if (CAACK != SecsCAACK.AllAcknowledged)
+            {
+                var innerList = new ListItem();
+                var errMsgItem = new IntItem((int)ERRORCODET.REJECTED_ACKNOWLEDGE);
+                innerList.AddItem(errMsgItem);
+                var reasonItem = new StringItem(DataFormat.CH, reason, SecsGemDataUtil.GetEncoding(moduleName));
+                innerList.AddItem(reasonItem);
+                // Index 0 of the root is the CAACK byte added above, so the pair goes into that
+                // element, not into the empty list added by AddList.
+                root[0].AddItem(innerList);
+            }
+
+            return root;
+
+        }
+
+    }
+
+}
