@@ -1,7 +1,8 @@
-using Torrozo.Core.Util;
+using Aitex.Core.Util;
 using SecsGem.Core.Application.E40;
 using SecsGem.Core.Application.E87;
 using SecsGem.Core.Application.E94;
+using SecsGem.Core.Application.E94.Analyser;
 using SecsGem.Core.Application.Gem;
 using System.Collections.Generic;
 
@@ -17,19 +18,22 @@ namespace SecsGem.Core.Application
         {
             {"S1F1", Singleton<S1F1Analyser>.Instance},
             {"S1F2", Singleton<S1F1Analyser>.Instance},
-            {"S2F49", Singleton<E87CarrierAnalyser>.Instance},
-            {"S2F43", Singleton<SpoolingAnalyser>.Instance},
-            {"S2F33", Singleton<S7Analyser>.Instance},
+            {"S2F41", Singleton<Stream2_S2F49_Analyser>.Instance},
+            {"S2F49", Singleton<Stream2_S2F49_Analyser>.Instance},
+            {"S3", Singleton<E87CarrierAnalyser>.Instance},
             {"S6F11", Singleton<S6F11Analyser>.Instance},
-            {"S2F41", Singleton<ObjectAnalyser>.Instance},
-            {"S16F11",Singleton<E40ProcessJobAnalyser>.Instance },
-            {"S16F27",Singleton<E94ControlJobAnalyser>.Instance },
+            {"S6F23", Singleton<SpoolingAnalyser>.Instance},
+            {"S7", Singleton<S7Analyser>.Instance},
+            {"S10", Singleton<Stream10_S10F3_Analyser>.Instance},
+            {"S14", Singleton<ObjectAnalyser>.Instance},
+            {"S14F9",Singleton<S14F9Analyser>.Instance },
+            {"S16F27",Singleton<S14F9Analyser>.Instance },
+            {"S16",Singleton<E40ProcessJobAnalyser>.Instance },
         };
 
         /// <summary>
         /// Looks up the exact "S&lt;stream&gt;F&lt;function&gt;" key first, then a stream-only
-        /// "S&lt;stream&gt;" key, and falls back to ErrorAnalyser. The table holds no stream-only
-        /// keys, so any message not listed goes to ErrorAnalyser.
+        /// "S&lt;stream&gt;" key, and falls back to ErrorAnalyser.
         /// </summary>
         public static Analyser CreateAnalyser(byte stream, byte function)
         {

@@ -1,12 +1,13 @@
-using Torrozo.Core.RT.DataCenter;
-using Torrozo.Core.RT.Event;
-using Torrozo.Core.RT.OperationCenter;
-using Torrozo.Core.RT.SCCore;
-using Torrozo.Core.Util;
+using Aitex.Core.RT.DataCenter;
+using Aitex.Core.RT.Event;
+using Aitex.Core.RT.OperationCenter;
+using Aitex.Core.RT.SCCore;
+using Aitex.Core.Util;
 using MECF.Framework.Common.Jobs;
 using SecsGem.Core.Application.E40;
 using SecsGem.Core.Application.E40.Model;
 using SecsGem.Core.Application.E87;
+using SecsGem.Core.Application.E87.EnumData;
 using SecsGem.Core.Application.E94;
 using SecsGem.Core.Application.E94.Model;
 using SecsGem.Core.Application.Utility;
@@ -655,11 +656,11 @@ namespace SecsGem.Core.Application
                 {
                     // Carrier process state follows only the Executing and Completed control job
                     // states; other states leave it unchanged.
-                    Singleton<E87CarrierManager>.Instance.UpdateProcessState(carrier, (int)EnumProcessState.Process);
+                    Singleton<E87CarrierManager>.Instance.UpdateProcessState(carrier, (int)E87ProcessState.InProcess);
                 }
                 else if (state == EnumControlJobState.Completed)
                 {
-                    Singleton<E87CarrierManager>.Instance.UpdateProcessState(carrier, (int)EnumProcessState.Complete);
+                    Singleton<E87CarrierManager>.Instance.UpdateProcessState(carrier, (int)E87ProcessState.ProcessComplete);
                 }
             }
 

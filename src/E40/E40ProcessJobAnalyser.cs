@@ -21,22 +21,22 @@ namespace SecsGem.Core.Application.E40
             string log = string.Format("S{0}F{1}", secsMessage.Header.Stream, secsMessage.Header.Function);
             switch(log)
             {
-                case MessageID.S16F9:
+                case MessageID.S16F11:
                     DoProcessJob(ModuleName, secsMessage);
                     break;
-                case MessageID.S16F11: 
+                case MessageID.S16F5: 
                     ProcessJobDelete(ModuleName, secsMessage);
                     break;
-                case MessageID.S16F13: 
+                case MessageID.S16F15: 
                     ProcessJobSetCreate(ModuleName, secsMessage);
                     break;
-                case MessageID.S16F15: 
+                case MessageID.S16F17: 
                     ProcessJobSetDelete(ModuleName, secsMessage);
                     break;
-                case MessageID.S16F17: 
+                case MessageID.S16F19: 
                     ProcessJobGetAllJobs(ModuleName, secsMessage);
                     break;
-                case MessageID.S16F18:
+                case MessageID.S16F21:
                     ProcessJobGetSpace(secsMessage);
                     break;
                 default:
@@ -64,7 +64,7 @@ namespace SecsGem.Core.Application.E40
             string reason = string.Empty;
             bool ret = Singleton<E40ProcessJobService>.Instance.CreateProcessJob(process, m_equipmentCommand, out reason);
 
-            var replyMsg = SecsReplyMessageFactory.CreateS16F11ReplyMessage(msgModuleName, secsMessage.Header, process.ObjId, ret, reason);
+            var replyMsg = E40ProcessJobMessageFactory.CreateS16F11ReplyMessage(msgModuleName, secsMessage.Header, process.ObjId, ret, reason);
             m_secsGemEquipment?.SendMessage(replyMsg);
         }
 
@@ -111,7 +111,7 @@ namespace SecsGem.Core.Application.E40
                     ret = E40ProcessJobService.Instance.CreateProcessJob(processJobList[i], m_equipmentCommand, out reason);
                 }
             }
-            var replyMsg = SecsReplyMessageFactory.CreateS16F15ReplyMessage(msgModuleName, secsMessage.Header, processJobIdList, ret, reason);
+            var replyMsg = E40ProcessJobMessageFactory.CreateS16F15ReplyMessage(msgModuleName, secsMessage.Header, processJobIdList, ret, reason);
             m_secsGemEquipment?.SendMessage(replyMsg);
         }
 
@@ -251,7 +251,7 @@ namespace SecsGem.Core.Application.E40
                 }
             }
 
-            var replyMsg = SecsReplyMessageFactory.CreateS16F17ReplyMessage(msgModuleName, secsMessage.Header, ret, processIds, reason);
+            var replyMsg = E40ProcessJobMessageFactory.CreateS16F17ReplyMessage(msgModuleName, secsMessage.Header, ret, processIds, reason);
             m_secsGemEquipment?.SendMessage(replyMsg);
         }
 
@@ -293,7 +293,7 @@ namespace SecsGem.Core.Application.E40
             string reason = string.Empty;
             bool ret = E40ProcessJobManager.Instance.ExeCommand(command, out reason);
 
-            var replyMsg = SecsReplyMessageFactory.CreateS16F5ReplyMessage(msgModuleName, secsMessage.Header, command.ProcessJobId, ret, reason);
+            var replyMsg = E40ProcessJobMessageFactory.CreateS16F5ReplyMessage(msgModuleName, secsMessage.Header, command.ProcessJobId, ret, reason);
             m_secsGemEquipment?.SendMessage(replyMsg);
         }
 

@@ -162,10 +162,10 @@ namespace SecsGem.Core.Application.E40
         {
             switch (job.ProcessJobState)
             {
-                case E40ProcessJobState.Queued:
-                case E40ProcessJobState.SettingUp:
-                case E40ProcessJobState.WaitingForStart:
-                case E40ProcessJobState.Paused:
+                case E40ProcessJobState.QUEUED:
+                case E40ProcessJobState.SETTING_UP:
+                case E40ProcessJobState.WAITING_FOR_START:
+                case E40ProcessJobState.PAUSED:
                     return true;
                 default:
                     break;

@@ -1,7 +1,7 @@
 using SecsGem.Core.Application.E40.Model;
 using SecsGem.Core.ItemModel;
 using SecsGem.Core.Utility;
-using Torrozo.Core.Util;
+using Aitex.Core.Util;
 using System;
 using SecsGem.Core.Variables;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-using Torrozo.Core.Util;
+using Aitex.Core.Util;
 using System.Collections.Concurrent;
 
 namespace SecsGem.Core.Application.E87

@@ -1,4 +1,4 @@
-using Torrozo.Core.Util;
+using Aitex.Core.Util;
 using SecsGem.Core.Application.E87.Model;
 using SecsGem.Core.SecsEnumData;
 using System;

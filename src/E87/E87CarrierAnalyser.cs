@@ -3,7 +3,6 @@ using Aitex.Core.RT.Log;
 using Aitex.Core.Util;
 using SecsGem.Core.Application.E87.EnumData;
 using SecsGem.Core.Application.E87.Model;
-using SecsGem.Core.Common.Secs2Exception;
 using SecsGem.Core.ItemModel;
 using SecsGem.Core.Model;
 using SecsGem.Core.SecsEnumData;

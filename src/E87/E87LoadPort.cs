@@ -123,7 +123,7 @@ namespace SecsGem.Core.Application.E87
         /// <summary>
         /// loadport是否可以放CARRIER
         /// </summary>
-        public AssociationState AssociationState { get { return string.IsNullOrEmpty(E87AssociateManager.Instance.LoadportHasAssociatedCarrier(_portId)) == true ? AssociationState.NotAssociation : AssociationState.Associated; } }
+        public AssociationState AssociationState { get { return string.IsNullOrEmpty(E87AssociateManager.Instance.LoadportHasAssociatedCarrier(_portId)) == true ? AssociationState.NotAssociated : AssociationState.Associated; } }
         /// <summary>
         /// loadport关联的Carrier
         /// </summary>
@@ -189,11 +189,11 @@ namespace SecsGem.Core.Application.E87
         {
             // The slot map and access machines, and the reservation, only move once the carrier id
             // machine accepts the bind; on a refusal nothing else changes.
-            bool res = _carrierIdStateMachine.CheckToPostMessage((int)CarrierIdEvent.BindTransferRequest, out reason,carrier);
+            bool res = _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.Bind, out reason,carrier);
             if (res)
             {
-                _slotMapStateMachine.CheckToPostMessage((int)SlotMapEvent.BindTransferRequest, null);
-                _accessStateMachine.CheckToPostMessage((int)AccessEvent.BindTransferRequest, null);
+                _slotMapStateMachine.CheckToPostMessage((int)E87CarrierSlotMapMsg.Bind, null);
+                _accessStateMachine.CheckToPostMessage((int)E87CarrierAccessMsg.Bind, null);
                 _reservationState = LoadPortReservationState.Reserved;
             }
             return res;
@@ -220,8 +220,8 @@ namespace SecsGem.Core.Application.E87
                 E87AssociateManager.Instance.RemoveLoadportAssociateCarrier(_portId);
             }
 
-            _carrierIdStateMachine.CheckToPostMessage((int)CarrierIdEvent.CancelTransfer, null);
-            _slotMapStateMachine.CheckToPostMessage((int)SlotMapEvent.CancelSlotMapping, null);
+            _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.Destroy, null);
+            _slotMapStateMachine.CheckToPostMessage((int)E87CarrierSlotMapMsg.Destroy, null);
 
             E87CarrierManager.Instance.Remove(carrierId);
         }
@@ -232,11 +232,11 @@ namespace SecsGem.Core.Application.E87
             {
                 // The transfer machine decides whether the change is allowed; reason carries its
                 // refusal text.
-                return _transferStateMachine.CheckToPostMessage((int)TransferEvent.InService, out reason);
+                return _transferStateMachine.CheckToPostMessage((int)E87LPTransferStateMsg.ServiceIn, out reason);
             }
             else
             {
-                return _transferStateMachine.CheckToPostMessage((int)TransferEvent.OutOfService, out reason);
+                return _transferStateMachine.CheckToPostMessage((int)E87LPTransferStateMsg.ServiceOut, out reason);
             }
         }
 
@@ -270,7 +270,7 @@ namespace SecsGem.Core.Application.E87
                 // This is read before posting WaitingVerification, because posting can change the
                 // status this check depends on.
                 bool carrierIdReading = (_carrierIdStateMachine.CarrierIdStatus == CarrierIdStatus.WaitingForHost);
-                bool sendRes = _carrierIdStateMachine.CheckToPostMessage((int)CarrierIdEvent.WaitingVerification, out reason,  carrier);
+                bool sendRes = _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.ProceedWithCarrier, out reason,  carrier);
                 // Host data is copied and slot map validation started only when the id was waiting
                 // for the host and the event was accepted; the return value still follows the post
                 // alone.
@@ -282,7 +282,7 @@ namespace SecsGem.Core.Application.E87
                     if(localCarrier != null && carrier.ObjectId == CarrierId && carrier.IsInit == true )
                     {
                         localCarrier.Clone(carrier);
-                        this._slotMapStateMachine.CheckToPostMessage((int)SlotMapEvent.ValidateSlotMap, null);
+                        this._slotMapStateMachine.CheckToPostMessage((int)E87CarrierSlotMapMsg.ProceedWithCarrier, null);
                     }
                     else
                     {
@@ -339,7 +339,7 @@ namespace SecsGem.Core.Application.E87
                     {
                         // When no slot map has been read yet, this only asks the machine to
                         // validate, and the match happens later in MappingComplete.
-                        return _slotMapStateMachine.CheckToPostMessage((int)SlotMapEvent.ValidateSlotMap, out reason, null);
+                        return _slotMapStateMachine.CheckToPostMessage((int)E87CarrierSlotMapMsg.ProceedWithCarrier, out reason, null);
                     }
                     else
                     {
@@ -355,15 +355,15 @@ namespace SecsGem.Core.Application.E87
         public bool CancelCarrier(string carrierId,out string reason)
         {
             reason = string.Empty;
-            _carrierIdStateMachine.CheckToPostMessage((int)CarrierIdEvent.CancelCarrier, null);
-            _slotMapStateMachine.CheckToPostMessage((int)SlotMapEvent.CancelCarrier, null);
+            _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.CancelCarrier, null);
+            _slotMapStateMachine.CheckToPostMessage((int)E87CarrierSlotMapMsg.CancelCarrier, null);
             // Access is cancelled only before loading has completed; after a load the access state
             // is left for UnloadComplete.
             if (_isLoaded == false)
             {
-                _accessStateMachine.CheckToPostMessage((int)AccessEvent.CancelTransfer, null);
+                _accessStateMachine.CheckToPostMessage((int)E87CarrierAccessMsg.CancelCarrier, null);
             }
-            _transferStateMachine.CheckToPostMessage((int)TransferEvent.TransferCanceled, null);
+            _transferStateMachine.CheckToPostMessage((int)E87LPTransferStateMsg.CancelCarrier, null);
 
             return true;
         }
@@ -448,7 +448,7 @@ namespace SecsGem.Core.Application.E87
             _isCarrierArrive = true;
             // A carrier arriving clears any reservation that was made for this port.
             ClearReserved();
-            _transferStateMachine.CheckToPostMessage((int)TransferEvent.CarrierArrived);
+            _transferStateMachine.CheckToPostMessage((int)E87LPTransferStateMsg.ReadyToLoad_TransferBlock);
         }
 
         /// <summary>
@@ -462,16 +462,16 @@ namespace SecsGem.Core.Application.E87
             // flag is always reset.
             if(_isCarrierArrive == true)
             {
-                _carrierIdStateMachine.CheckToPostMessage((int)CarrierIdEvent.CarrierRemoved, null);
-                _slotMapStateMachine.CheckToPostMessage((int)SlotMapEvent.CarrierRemoved,null);
-                _accessStateMachine.CheckToPostMessage((int)AccessEvent.CarrierRemoved, null);
+                _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.CarrierRemoved, null);
+                _slotMapStateMachine.CheckToPostMessage((int)E87CarrierSlotMapMsg.CarrierRemoved,null);
+                _accessStateMachine.CheckToPostMessage((int)E87CarrierAccessMsg.CarrierRemoved, null);
 
                 E87AssociateManager.Instance.RemoveLoadportAssociateCarrier(_portId);
 
                 E87CarrierManager.Instance.Remove(carrierID);
             }
 
-            _transferStateMachine.CheckToPostMessage((int)TransferEvent.CarrierRemoved, null);
+            _transferStateMachine.CheckToPostMessage((int)E87LPTransferStateMsg.FSM_Timeout, null);
             _isCarrierArrive = false;
         }
 
@@ -504,11 +504,11 @@ namespace SecsGem.Core.Application.E87
                     // the carrier manager.
                     carrierManager.Remove(loadportAssociateCarrier);
 
-                    _carrierIdStateMachine.CheckToPostMessage((int)CarrierIdEvent.ReadIdCompletedFailed, null);
+                    _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.IdReadSuccessCheckFail, null);
                 }
                 else
                 {
-                    _carrierIdStateMachine.CheckToPostMessage((int)CarrierIdEvent.IdVerified, null);
+                    _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.VerficationOk, null);
                 }
 
             }
@@ -521,20 +521,20 @@ namespace SecsGem.Core.Application.E87
                 if (!String.IsNullOrEmpty(loadportAssociateCarrier))
                 {
                     associateManager.RemoveLoadportAssociateCarrier(_portId);
-                    _carrierIdStateMachine.CheckToPostMessage((int)CarrierIdEvent.ReadIdCompletedFailed, null);
+                    _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.IdReadSuccessCheckFail, null);
                 }
                 else
                 {
                     //处理新Carrier
-                    _carrierIdStateMachine.CheckToPostMessage((int)CarrierIdEvent.ReadIdCompletedNew);
+                    _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.IdReadSuccess);
                 }
             }
 
             //Association
             associateManager.Associate(carrierID, _portId);
 
-            _slotMapStateMachine.CheckToPostMessage((int)SlotMapEvent.CarrierIdRead, null);
-            _accessStateMachine.CheckToPostMessage((int)AccessEvent.AccessTransferRequest, null);
+            _slotMapStateMachine.CheckToPostMessage((int)E87CarrierSlotMapMsg.ReadIdSuccess, null);
+            _accessStateMachine.CheckToPostMessage((int)E87CarrierAccessMsg.IdReadSuccess, null);
 
             _isCarrierReaded = true;
         }
@@ -544,7 +544,7 @@ namespace SecsGem.Core.Application.E87
         /// </summary>
         public void CarrierIDReadFail()
         {
-            _carrierIdStateMachine.CheckToPostMessage((int)CarrierIdEvent.ReadIdFailed);
+            _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.CarrierIdReadFail);
         }
 
         /// <summary>
@@ -561,7 +561,7 @@ namespace SecsGem.Core.Application.E87
             {
                 string reason = $"CarrierID {carrierID} cannot find in Search result,Please Read it from host";
                 Aitex.Core.RT.Log.LOG.Error(reason);
-                _slotMapStateMachine.CheckToPostMessage((int)SlotMapEvent.VerificationFailed, new object[] {slotmap,reason});
+                _slotMapStateMachine.CheckToPostMessage((int)E87CarrierSlotMapMsg.SlotMapVerficationFail, new object[] {slotmap,reason});
                 return;
             }
             // The read flag is set after matching, so ProceedWithCarrier later runs the match
@@ -599,7 +599,7 @@ namespace SecsGem.Core.Application.E87
             // fails the whole verification.
             if( verification == slotmap)
             {
-                _slotMapStateMachine.CheckToPostMessage((int)SlotMapEvent.VerificationOk, null);
+                _slotMapStateMachine.CheckToPostMessage((int)E87CarrierSlotMapMsg.SlotMapVerificationOk, null);
 
                 // Jobs are looked up by _carrierId, not by the carrier passed in.
                 List<E40ProcessJob> processJobrjs = Singleton<E40ProcessJobManager>.Instance.GetProcessJobByCarrier(_carrierId);
@@ -637,7 +637,7 @@ namespace SecsGem.Core.Application.E87
             else
             {
                 string reason = $"Loadport slot map not same with the carrier slot map, Def {slotmap} Cur {verification}.External/Send";
-                _slotMapStateMachine.CheckToPostMessage((int)SlotMapEvent.VerificationFailed, new object[] { slotmap, reason });
+                _slotMapStateMachine.CheckToPostMessage((int)E87CarrierSlotMapMsg.SlotMapVerficationFail, new object[] { slotmap, reason });
             }
         }
 
@@ -652,7 +652,7 @@ namespace SecsGem.Core.Application.E87
         /// </summary>
         public void LoadStart()
         {
-            _accessStateMachine.CheckToPostMessage((int)AccessEvent.InAccess, null);
+            _accessStateMachine.CheckToPostMessage((int)E87CarrierAccessMsg.LoadStart, null);
         }
 
         public void UnLoadStart()
@@ -674,11 +674,11 @@ namespace SecsGem.Core.Application.E87
             // access and clears the slot map state so the next carrier starts fresh.
             if(_isLoaded == true)
             {
-                _transferStateMachine.CheckToPostMessage((int)TransferEvent.TransferCompleted, null);
+                _transferStateMachine.CheckToPostMessage((int)E87LPTransferStateMsg.TransferBlock_ReadyToUnload, null);
                 _isLoaded = false;
             }
             _isSlotmapRead = false;
-            _accessStateMachine.CheckToPostMessage((int)AccessEvent.CompletedAccess, null);
+            _accessStateMachine.CheckToPostMessage((int)E87CarrierAccessMsg.UnLoadComplete, null);
             _slotMapDic.Clear();
         }
 

@@ -45,11 +45,11 @@ namespace SecsGem.Core.Application.E94
 
         public bool Selected()
         {
-            return machine.CheckToPostMessage((int)E94ControlJobTrigger.Select);
+            return machine.CheckToPostMessage((int)E94StateMachineControlJobMsg.Select);
         }
         public void Queued()
         {
-            machine.CheckToPostMessage((int)E94ControlJobTrigger.Queue);
+            machine.CheckToPostMessage((int)E94StateMachineControlJobMsg.Queue);
         }
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace SecsGem.Core.Application.E94
             // the control job's state does not change here.
             if (!isAuto)
             {
-                machine.CheckToPostMessage((int)E94ControlJobTrigger.Start);
+                machine.CheckToPostMessage((int)E94StateMachineControlJobMsg.StartJob);
             }
             return true;
         }
@@ -117,7 +117,7 @@ namespace SecsGem.Core.Application.E94
                     reason = "Start control job Abnormal: " + carrierId + " does not exist";
                     return false;
                 }
-                if (carrier.ProcessState != CarrierProcessState.NOTPROCESSING)
+                if (carrier.ProcessState != E87ProcessState.NoState)
                 {
                     reason = string.Format("Start control job Abnormal: E87 carrier {0} current state {1} is not NOTPROCESSING .", carrierId, carrier.ProcessState);
                     return false;
@@ -194,39 +194,39 @@ namespace SecsGem.Core.Application.E94
 
         public void Complete()
         {
-            machine.CheckToPostMessage((int)E94ControlJobTrigger.Completed);
+            machine.CheckToPostMessage((int)E94StateMachineControlJobMsg.JobComplete);
         }
         public void Paused()
         {
-            machine.CheckToPostMessage((int)E94ControlJobTrigger.InnerCJPaused);
+            machine.CheckToPostMessage((int)E94StateMachineControlJobMsg.PauseJob);
         }
 
         public void Resume()
         {
-            machine.CheckToPostMessage((int)E94ControlJobTrigger.InnerCJResume);
+            machine.CheckToPostMessage((int)E94StateMachineControlJobMsg.ResumeJob);
         }
 
         public void Stop()
         {
             // The trigger is posted before the process jobs are dequeued. Abort does the same.
-            machine.CheckToPostMessage((int)E94ControlJobTrigger.InnerCJStop);
+            machine.CheckToPostMessage((int)E94StateMachineControlJobMsg.StopJob);
             StopControlJobAllProcessJob();
         }
 
         public void Abort()
         {
-            machine.CheckToPostMessage((int)E94ControlJobTrigger.InnerCJAbort);
+            machine.CheckToPostMessage((int)E94StateMachineControlJobMsg.AbortJob);
             StopControlJobAllProcessJob();
         }
 
         public void Delete()
         {
-            machine.CheckToPostMessage((int)E94ControlJobTrigger.Dequeued);
+            machine.CheckToPostMessage((int)E94StateMachineControlJobMsg.Delete);
         }
 
         public void Delected()
         {
-            machine.CheckToPostMessage((int)E94ControlJobTrigger.DeSelect);
+            machine.CheckToPostMessage((int)E94StateMachineControlJobMsg.DeSelect);
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-using Torrozo.Core.Util;
+using Aitex.Core.Util;
 using SecsGem.Core.Application.E40;
 using SecsGem.Core.Application.E40.Model;
 using SecsGem.Core.Application.E87;

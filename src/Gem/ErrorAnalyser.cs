@@ -1,6 +1,6 @@
-using Torrozo.Core.RT.Log;
+using Aitex.Core.RT.Log;
 using SecsGem.Core.Utility;
-using Torrozo.Core.Util;
+using Aitex.Core.Util;
 
 namespace SecsGem.Core.Application.Gem
 {

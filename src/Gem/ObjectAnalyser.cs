@@ -1,3 +1,4 @@
+using SecsGem.Core.Application.E87;
 using SecsGem.Core.ItemModel;
 
 namespace SecsGem.Core.Application.Gem
@@ -16,7 +17,7 @@ namespace SecsGem.Core.Application.Gem
             var objType = dataItem.GetString();
             if (objType.ToLower() == "e87")
             {
-                Analyser analyser = new E87Analyser()
+                Analyser analyser = new E87CarrierAnalyser()
                 {
                     SecsGemEquipment = m_secsGemEquipment,
                     EquipmentCommand = m_equipmentCommand

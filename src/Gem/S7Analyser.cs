@@ -20,11 +20,11 @@ namespace SecsGem.Core.Application.Gem
             // constants, so the format and the S7F* resources must produce identical text for a
             // match.
             string sfu = string.Format(Resources.S7F, secsMessage.Header.Stream, secsMessage.Header.Function);
-            if (sfu == Resources.S7F1)
+            if (sfu == Resources.S7F3)
             {
                 S7F1Analyse(secsMessage);
             }
-            else if (sfu == Resources.S7F3)
+            else if (sfu == Resources.S7F5)
             {
                 S7F3Analyse(secsMessage);
             }
@@ -81,7 +81,6 @@ namespace SecsGem.Core.Application.Gem
                 bool updatePassed = m_equipmentCommand.UpdateSequence(PPIDStr, PPBodyData);
                 if (updatePassed)
                 {
-                    // The S7F3 reply factory is used here for an S7F1 request.
                     ReplyPPs = SecsReplyMessageFactory.CreateS7F3ReplyMessage(secsMessage.Header, SecsACKC7.Einitialized);
                 }
                 else

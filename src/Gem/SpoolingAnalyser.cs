@@ -1,5 +1,5 @@
-using Torrozo.Core.RT.Log;
-using Torrozo.Core.Util;
+using Aitex.Core.RT.Log;
+using Aitex.Core.Util;
 using SecsGem.Core.ItemModel;
 using SecsGem.Hsms.Core.Spooling;
 using SecsGem.Core.SecsEnumData;

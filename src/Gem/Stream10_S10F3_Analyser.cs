@@ -1,6 +1,6 @@
-using Torrozo.Core.RT.Event;
-using Torrozo.Core.RT.Log;
-using Torrozo.Core.Util;
+using Aitex.Core.RT.Event;
+using Aitex.Core.RT.Log;
+using Aitex.Core.Util;
 using SecsGem.Core.ItemModel;
 using SecsGem.Core.SecsEnumData;
 using System;

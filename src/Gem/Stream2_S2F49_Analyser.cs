@@ -1,4 +1,4 @@
-using Torrozo.Core.RT.Log;
+using Aitex.Core.RT.Log;
 using SecsGem.Core.Model;
 using SecsGem.Core.Utility;
 using System.Collections.Generic;

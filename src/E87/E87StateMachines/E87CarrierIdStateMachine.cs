@@ -1,8 +1,9 @@
-using Torrozo.Core.RT.Event;
-using Torrozo.Core.RT.Fsm;
-using Torrozo.Core.RT.Log;
-using Torrozo.Core.Util;
-using Torrozo.Core.Utilities;
+using Aitex.Core.RT.Event;
+using Aitex.Core.RT.Fsm;
+using Aitex.Core.RT.Log;
+using Aitex.Core.RT.SCCore;
+using Aitex.Core.Util;
+using Aitex.Core.Utilities;
 using MECF.Framework.Common.Equipment;
 using SecsGem.Core.Application.E87.EnumData;
 using SecsGem.Core.Application.E87.Model;

@@ -34,6 +34,10 @@ namespace SecsGem.Core.Application.E87.E87StateMachines
 
         CancelCarrier,
 
-        CarrierRecreate
+        CarrierRecreate,
+
+        Destroy,
+
+        FSM_Timeout
     }
 }

@@ -180,7 +180,7 @@ namespace SecsGem.Core.Application.E87.E87StateMachines
 
             // ServiceOff is accepted in every state, so taking a port out of service never depends
             // on where the port is.
-            AnyStateTransition((int)E87LPTransferStateMsg.ServiceOff,
+            AnyStateTransition((int)E87LPTransferStateMsg.ServiceOut,
                                    ToServiceOff,
                                    (int)E87LPTransferState.OUT_OF_SERVICE);
 
@@ -217,7 +217,7 @@ namespace SecsGem.Core.Application.E87.E87StateMachines
             {
                 // From NoState, ServiceOff is taken through the any-state transition registered
                 // below.
-                CheckToPostMessage((int)E87LPTransferStateMsg.ServiceOff);
+                CheckToPostMessage((int)E87LPTransferStateMsg.ServiceOut);
             }
             else
             {

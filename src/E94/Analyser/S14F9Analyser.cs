@@ -405,25 +405,25 @@ namespace SecsGem.Core.Application.E94.Analyser
             errorMsg = "";
             switch (controlState)
             {
-                case (byte)E94ControlJobCommand.Start:
+                case (byte)E94ControlJobCommand.CJStart:
                     return E94ControlJobService.Instance.StartJob(ojbId, out errorMsg);
 
-                case (byte)E94ControlJobCommand.Stop:
+                case (byte)E94ControlJobCommand.CJStop:
                     return E94ControlJobService.Instance.StopJob(ojbId, out errorMsg);
 
-                case (byte)E94ControlJobCommand.Abort:
+                case (byte)E94ControlJobCommand.CJAbort:
                     return E94ControlJobService.Instance.AbortJob(ojbId, out errorMsg, "");
 
-                case (byte)E94ControlJobCommand.Pause:
+                case (byte)E94ControlJobCommand.CJPause:
                     return E94ControlJobService.Instance.PauseJob(ojbId, out errorMsg);
 
-                case (byte)E94ControlJobCommand.Resume:
+                case (byte)E94ControlJobCommand.CJResume:
                     return E94ControlJobService.Instance.ResumeJob(ojbId, out errorMsg);
 
-                case (byte)E94ControlJobCommand.Cancel:
+                case (byte)E94ControlJobCommand.CJCancel:
                     return E94ControlJobService.Instance.CancelJob(ojbId, out errorMsg);
 
-                case (byte)E94ControlJobCommand.DeSelect:
+                case (byte)E94ControlJobCommand.CJDeselect:
                     return E94ControlJobService.Instance.DeSelectJob(ojbId, out errorMsg);
 
                 default:

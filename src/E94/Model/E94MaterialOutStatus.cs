@@ -1,4 +1,3 @@
-using SecsGem.Core.Application.MsgData;
 
 namespace SecsGem.Core.Application.E94.Model
 {
