@@ -55,7 +55,7 @@ namespace SecsGem.Core.Application.E40.Model
         /// <summary>
         /// Jobs Wait Pause Event ID
         /// </summary>
-        public List<int> PauseEvent { get; set; }
+        public List<int> PauseEvent { get; set; } = new List<int>();
 
         /// <summary>
         /// Process Job State
