@@ -394,10 +394,14 @@ namespace SecsGem.Core.Application.E87
                 return false;
             }
 
-            // Even when every check passes this returns false, so a caller never sees a change of
-            // access mode accepted.
-            return false;
+            AccessMode = accessMode;
+            return true;
         }
+
+        /// <summary>
+        /// The access mode last accepted by ChangeAccess
+        /// </summary>
+        public LoadPortAccessMode AccessMode { get; private set; }
         #endregion
 
         #region 读码操作
@@ -407,9 +411,8 @@ namespace SecsGem.Core.Application.E87
         public string ReadRfid(out string reason,int timeout = 0)
         {
             DateTime orginTime = DateTime.Now;
-            reason = string.Empty;
-            
-            return string.Empty;
+            LoadPort.GetLoadPort(Name).ReadCarrierTag(out string tag, out reason);
+            return tag;
         }
 
         /// <summary>
@@ -420,19 +423,22 @@ namespace SecsGem.Core.Application.E87
         public bool WriteRfid(string data,out string reason)
         {
             reason = string.Empty;
-            return false;
+            LoadPort.GetLoadPort(Name).WriteCarrierTag(data);
+            return true;
         }
         #endregion
 
         #region ReadSlotMap,slot,load,unload
         public void Load()
         {
+            LoadPort.GetLoadPort(Name).Load();
         }
 
 
 
         public void UnLoad()
         {
+            LoadPort.GetLoadPort(Name).Unload();
         }
 
 
@@ -446,6 +452,7 @@ namespace SecsGem.Core.Application.E87
         public void CarrierArrive()
         {
             _isCarrierArrive = true;
+            _isPlacement = true;
             // A carrier arriving clears any reservation that was made for this port.
             ClearReserved();
             _transferStateMachine.CheckToPostMessage((int)E87LPTransferStateMsg.ReadyToLoad_TransferBlock);
@@ -473,6 +480,8 @@ namespace SecsGem.Core.Application.E87
 
             _transferStateMachine.CheckToPostMessage((int)E87LPTransferStateMsg.FSM_Timeout, null);
             _isCarrierArrive = false;
+            _isPlacement = false;
+            _carrierId = "";
         }
 
         /// <summary>
@@ -481,6 +490,7 @@ namespace SecsGem.Core.Application.E87
         /// <param name="carrierID">Load到的carrierid</param>
         public void CarrierIDReadSuccess(string carrierID)
         {
+            _carrierId = carrierID;
             var carrierManager = E87CarrierManager.Instance;
             var associateManager = E87AssociateManager.Instance;
 
@@ -564,10 +574,11 @@ namespace SecsGem.Core.Application.E87
                 _slotMapStateMachine.CheckToPostMessage((int)E87CarrierSlotMapMsg.SlotMapVerficationFail, new object[] {slotmap,reason});
                 return;
             }
-            // The read flag is set after matching, so ProceedWithCarrier later runs the match
-            // again from the stored result.
-            CreateProcessJobMapping(carrier,slotmap);
+            // The map is stored and marked read before matching, so ProceedWithCarrier can run the
+            // match again from the stored result.
+            _slotmapResult = slotmap;
             _isSlotmapRead = true;
+            CreateProcessJobMapping(carrier,slotmap);
             
            
         }
@@ -576,22 +587,21 @@ namespace SecsGem.Core.Application.E87
         private void CreateProcessJobMapping(E87Carrier carrier, string slotmap)
         {
             string verification = string.Empty;
-            // One character is built per slot, with slot index i starting at 0, so slotmap must
-            // list the slots in the same order and length to match.
+            // One character is built per slot, with slot index i starting at 0 for slot 1, so
+            // slotmap must list the slots in the same order and length to match.
             for (int i = 0; i < carrier.SlotMap.Count; ++i)
             {
                 SlotSubstrateStatus ss = carrier.SlotMap[i];
                 if (ss == SlotSubstrateStatus.Empty || ss == SlotSubstrateStatus.Undefined)
                 {
                     verification += SECSGEMCORE_CONSTANT.VERIFY_NONE;
-                    // Dictionary.Add throws on a key already present, so _slotMapDic must have
-                    // been cleared (as in UnloadComplete) before a second match on the same port.
-                    _slotMapDic.Add(i,false);
+                    // Keyed by slot number; a second match on the same port overwrites the entry.
+                    _slotMapDic[i + 1] = false;
                 }
                 else
                 {
                     verification += SECSGEMCORE_CONSTANT.VERIFY_PLCACEMENT;
-                    _slotMapDic.Add(i,true);
+                    _slotMapDic[i + 1] = true;
                 }
             }
 
@@ -685,6 +695,7 @@ namespace SecsGem.Core.Application.E87
 
         public void OnLPHomed()
         {
+            _isIdle = true;
             ClearReserved();
         }
 

@@ -113,17 +113,17 @@ namespace SecsGem.Core.Application.E87
             ListItem.AddItem(ckakItem);
 
             Item errListItem = new ListItem();
-            // Each error adds three flat items (port id, code, message) to one list, so a reply
-            // with 2 errors holds 6 items and no inner lists.
+            // Each error is one L,3 list of port id, code and message.
             for(int idx=0;idx<errLpIds.Count;idx++)
             {
+                Item errItem = new ListItem();
                 Item loadportIdItem = new IntItem(errLpIds[idx]);
-                errListItem.AddItem(loadportIdItem);
+                errItem.AddItem(loadportIdItem);
                 Item errCodeItem = new IntItem(errCodes[idx]);
-                errListItem.AddItem(errCodeItem);
+                errItem.AddItem(errCodeItem);
                 Item errMsgItem = new StringItem( DataFormat.CH, errMsgs[idx] ,SecsGemDataUtil.GetEncoding(moduleName));
-                errListItem.AddItem(errMsgItem);
-
+                errItem.AddItem(errMsgItem);
+                errListItem.AddItem(errItem);
             }
 
             ListItem.AddItem(errListItem);
@@ -153,9 +153,8 @@ namespace SecsGem.Core.Application.E87
                 innerList.AddItem(errMsgItem);
                 var reasonItem = new StringItem(DataFormat.CH, reason, SecsGemDataUtil.GetEncoding(moduleName));
                 innerList.AddItem(reasonItem);
-                // Index 0 of the root is the CAACK byte added above, so the pair goes into that
-                // element, not into the empty list added by AddList.
-                root[0].AddItem(innerList);
+                // The pair goes into the error list added by AddList, after the CAACK byte.
+                root[1].AddItem(innerList);
             }
 
             return root;
