@@ -48,10 +48,14 @@ namespace SecsGem.Core.Application.Tests
         }
 
         /// <summary>
-        /// Puts the application ONLINE_REMOTE and drops what the host side has not read yet.
+        /// Starts the link if it was stopped, lets the host select it, puts the application
+        /// ONLINE_REMOTE and drops what the host side has not read yet.
         /// </summary>
         public static void OnlineRemote()
         {
+            if (!Driver.IsRunning)
+                Gem(SecsGemKeys.StartModuleComms);
+            Driver.HostConnect();
             Gem(SecsGemKeys.SetOnlineRemote);
             Drain();
         }
@@ -97,6 +101,38 @@ namespace SecsGem.Core.Application.Tests
                 Thread.Sleep(20);
             }
             return true;
+        }
+
+        /// <summary>
+        /// The S16F11 process job spec after DATAID: PRJOBID, MF, one carrier with its slots,
+        /// recipe (method 1, no variables), auto start, no pause events.
+        /// </summary>
+        public static Item[] ProcessJobSpec(string jobId, string carrierId, string recipe, int mf, params int[] slots)
+        {
+            var slotList = new ListItem();
+            foreach (var slot in slots)
+                slotList.AddItem(new ByteItem((byte)slot));
+            return new Item[]
+            {
+                A(jobId), new ByteItem((byte)mf), new ListItem(new ListItem(A(carrierId), slotList)),
+                new ListItem(new ByteItem(1), A(recipe), new ListItem()), new BooleanItem(true), new ListItem(),
+            };
+        }
+
+        /// <summary>
+        /// Creates a process job through a host S16F11 with MF 13 and a recipe whose file is in
+        /// the Recipes folder; returns the S16F12.
+        /// </summary>
+        public static SecsMessage CreateProcessJob(string jobId, string carrierId, params int[] slots)
+        {
+            string recipes = Path.Combine(AppContext.BaseDirectory, "Recipes");
+            Directory.CreateDirectory(recipes);
+            File.WriteAllText(Path.Combine(recipes, "Recipe1.rcp"), "step");
+            var body = new ListItem(new UIntItem(1));
+            foreach (var item in ProcessJobSpec(jobId, carrierId, "Recipe1", 13, slots))
+                body.AddItem(item);
+            Send(16, 11, body);
+            return Receive();
         }
 
         public static Item A(string text)
