@@ -106,7 +106,7 @@ namespace SecsGem.Core.Application.E40
                         break;
                 }
 
-                for (int i = 0; i < processJobList.Count; i++)
+                for (int i = 0; ret && i < processJobList.Count; i++)
                 {
                     ret = E40ProcessJobService.Instance.CreateProcessJob(processJobList[i], m_equipmentCommand, out reason);
                 }

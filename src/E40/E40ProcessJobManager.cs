@@ -113,7 +113,7 @@ namespace SecsGem.Core.Application.E40
             {
                 var job = m_processJobs[jobId];
                 var chk = CheckProcessJobState(job);
-                if (!chk)
+                if (chk)
                     return true;
                 else
                 {
@@ -175,8 +175,15 @@ namespace SecsGem.Core.Application.E40
 
         public bool ExeCommand(E40ProcessJobCommand command, out string reason)
         {
-            reason = string.Empty;
-            return true;
+            if (!m_processJobs.ContainsKey(command.ProcessJobId))
+            {
+                reason = "ProcessJob:" + command.ProcessJobId + " not exists";
+                return false;
+            }
+
+            var paras = new List<object> { command.ProcessJobId };
+            paras.AddRange(command.Parameters.Select(para => para.ParameterValue.GetValue()));
+            return SecGemApplication.Instance.EquipmentCommand.ExcuteCommand(command.CommandName, paras.ToArray(), out reason);
         }
 
         public bool IsContained(string processJobId)

@@ -28,13 +28,12 @@ namespace SecsGem.Core.Application.Utility
         };
 
         /// <summary>
-        /// True only for states that have a milestone event; PROCESSING appears twice, so the
-        /// result depends on four distinct states.
+        /// True only for states that have a milestone event.
         /// </summary>
         public static bool CheckNotifyMilestone(EnumProcessJobState state) => state
             is EnumProcessJobState.PROCESSING
             or EnumProcessJobState.SETTING_UP
-            or EnumProcessJobState.PROCESSING
+            or EnumProcessJobState.WAITING_FOR_START
             or EnumProcessJobState.PROCESS_COMPLETE
             or EnumProcessJobState.PROCESS_COMPLETE_NORMAL;
 
@@ -45,6 +44,7 @@ namespace SecsGem.Core.Application.Utility
         public static E40ProcessJobMilestone SwitchE40ProcessJobMileStone(EnumProcessJobState state) => state switch
         {
             EnumProcessJobState.SETTING_UP => E40ProcessJobMilestone.JobSetUp,
+            EnumProcessJobState.WAITING_FOR_START => E40ProcessJobMilestone.JobWaitingForStart,
             EnumProcessJobState.PROCESSING => E40ProcessJobMilestone.JobProcessing,
             EnumProcessJobState.PROCESS_COMPLETE => E40ProcessJobMilestone.JobProcessingComplete,
             EnumProcessJobState.PROCESS_COMPLETE_NORMAL => E40ProcessJobMilestone.JobComplete,
