@@ -118,7 +118,8 @@ namespace SecsGem.Core.Application
 
         /// <summary>
         /// S14F10: L,3 &lt;OBJSPEC&gt; &lt;L,n attributes&gt; &lt;L,2 &lt;U1 OBJACK&gt; &lt;L,p &lt;L,2 &lt;U4 ERRCODE&gt;
-        /// &lt;A ERRTEXT&gt;&gt;&gt;&gt;, the object spec and attributes echoed from the S14F9 body.
+        /// &lt;A ERRTEXT&gt;&gt;&gt;&gt;, the object spec and attributes echoed from the S14F9 body (empty
+        /// where a short body lacks them).
         /// </summary>
         public static SecsMessage CreateS14F9ReplyMessage(string moduleName, SecsMessageHeader sender, Item data, SecsOBJACK ack, string errorMessage)
         {
@@ -128,7 +129,8 @@ namespace SecsGem.Core.Application
                 errors.AddItem(new ListItem(new UIntItem((uint)ERRORCODET.REJECTED_ACKNOWLEDGE), Ascii(moduleName, errorMessage)));
             }
             var status = new ListItem(new ByteItem((byte)ack), errors);
-            return CreateReply(sender, new ListItem(data.DataItems[0], data.DataItems[2], status));
+            var items = data.DataItems;
+            return CreateReply(sender, new ListItem(items.Count > 0 ? items[0] : Ascii(moduleName, ""), items.Count > 2 ? items[2] : new ListItem(), status));
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace SecsGem.Core.Application.E40
         
 
         /// <summary>
-        /// The body is a flat list of CEID, time, job id and then one &lt;id, value&gt; pair per
+        /// The body is CEID, time, job id and then one list of &lt;id, value&gt; pairs, one pair per
         /// report variable. dvid and objDvid may be null, and they supply values for data variables
         /// by logical name.
         /// </summary>
@@ -72,8 +72,8 @@ namespace SecsGem.Core.Application.E40
 
             //Event list<STATUE CEED,TIME,JOBID>
             var idItem = new IntItem((int)collectionEvent.Id);
-            // The CEID has to be the first element, with time and job id after it. AddReportItem
-            // appends the variable pairs after these three.
+            // The CEID has to be the first element, with time and job id after it. The list of
+            // variable pairs follows these three.
             eventData.AddItem(idItem);
 
             //Time Event
@@ -87,7 +87,9 @@ namespace SecsGem.Core.Application.E40
 
 
             //Event list<SVID DATA>
-            AddReportItem(moduleName, collectionEvent, eventData, dvid, objDvid);
+            var vidList = new ListItem();
+            AddReportItem(moduleName, collectionEvent, vidList, dvid, objDvid);
+            eventData.AddItem(vidList);
 
             return new SecsMessage(header, eventData);
         }
@@ -190,8 +192,7 @@ namespace SecsGem.Core.Application.E40
                 }
             }
             
-            // Each pair is wrapped in its own two-element list and appended directly to the event
-            // body, not to a nested report list.
+            // Each pair is wrapped in its own two-element list and appended to the given list.
             for (int i = 0; i < vids.Count; i++)
             {
                 var varSegment = new ListItem();
