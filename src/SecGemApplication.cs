@@ -647,6 +647,7 @@ namespace SecsGem.Core.Application
             // This runs even when e94CJName is null or empty.
             if (Singleton<E94CarrierControlJobManager>.Instance.CheckE94ControlJobComplete(e94CJName))
             {
+                Singleton<E94ControlJobManager>.Instance.GetE94ControlJob(e94CJName).CompleteTime = DateTime.Now;
                 Singleton<E94ControlJobManager>.Instance.CompleteControlJob(e94CJName);
             }
             var carrier = Singleton<E94CarrierControlJobManager>.Instance.GetCarrierIdByInnerCJ(innerCJName);

@@ -440,8 +440,8 @@ namespace SecsGem.Core.Application.E94
                 ctrolJobBussinessQueue.TryRemove(e94CJId, out business);
                 business.Delete();
                 Singleton<E94CarrierControlJobManager>.Instance.RemoveE94ControlJob(e94CJId);
-                // Clears the current id even when the removed job was not the current one.
-                currentCtrolJobId = string.Empty;
+                if (currentCtrolJobId == e94CJId)
+                    currentCtrolJobId = string.Empty;
                 return true;
             }
         }
@@ -477,9 +477,7 @@ namespace SecsGem.Core.Application.E94
                 controlJobQueue.RemoveAt(i);
                 controlJobQueue.Insert(0, controlJob);
             }
-            // Returns false even after a successful move, so callers cannot tell success from
-            // failure by the return value; only a non-empty reason marks failure.
-            return false;
+            return true;
 
         }
 
