@@ -195,11 +195,12 @@ namespace SecsGem.Core.Application.E87
                 reason = "carrier:[" + carrierId + "] no exist";
                 return false;
             }
-            // When the carrier has no associated port, the lookup finds no port, and the method
-            // still returns true after removing nothing.
+            // A carrier with an associated port is destroyed there; one not yet at a port is only
+            // removed from the carrier records.
             int lpId = assoManager.CarrierHasBeenAssociatedLoadPort(carrierId);
             E87LoadPort loadPort = lpManager.GetLoadPort(lpId);
             loadPort?.DestroyCarrier(carrierId);
+            carrierManager.Remove(carrierId);
             return true;
         }
 

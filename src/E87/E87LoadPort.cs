@@ -478,9 +478,11 @@ namespace SecsGem.Core.Application.E87
                 E87CarrierManager.Instance.Remove(carrierID);
             }
 
+            // Placement is cleared before the transfer machine is told, because its handler reads
+            // it on the machine's own thread.
+            _isPlacement = false;
             _transferStateMachine.CheckToPostMessage((int)E87LPTransferStateMsg.FSM_Timeout, null);
             _isCarrierArrive = false;
-            _isPlacement = false;
             _carrierId = "";
         }
 
@@ -496,6 +498,8 @@ namespace SecsGem.Core.Application.E87
 
             // For a known carrier, links to any other port are dropped first; then a port linked
             // to a different carrier fails the read, and only a matching link counts as verified.
+            // The port is linked to the read carrier before the id machine is told, because its
+            // handler reports and records the port's carrier on the machine's own thread.
             if (carrierManager.IsCarrierRegistered(carrierID))
             {
                 //处理一般的情况,entrance or validation
@@ -513,6 +517,7 @@ namespace SecsGem.Core.Application.E87
                     // When the port had no earlier carrier this removes the empty-string id from
                     // the carrier manager.
                     carrierManager.Remove(loadportAssociateCarrier);
+                    associateManager.Associate(carrierID, _portId);
 
                     _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.IdReadSuccessCheckFail, null);
                 }
@@ -531,11 +536,13 @@ namespace SecsGem.Core.Application.E87
                 if (!String.IsNullOrEmpty(loadportAssociateCarrier))
                 {
                     associateManager.RemoveLoadportAssociateCarrier(_portId);
+                    associateManager.Associate(carrierID, _portId);
                     _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.IdReadSuccessCheckFail, null);
                 }
                 else
                 {
                     //处理新Carrier
+                    associateManager.Associate(carrierID, _portId);
                     _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.IdReadSuccess);
                 }
             }
@@ -565,6 +572,10 @@ namespace SecsGem.Core.Application.E87
         public void MappingComplete(string carrierID, string slotmap)
         {
             E87Carrier carrier = E87CarrierManager.Instance.GetCarrier(carrierID);
+            // The map is stored and marked read first, so ProceedWithCarrier can run the match
+            // from the stored result, also when the host's slot data comes after the read.
+            _slotmapResult = slotmap;
+            _isSlotmapRead = true;
             // Without initialized host slot data, the read map cannot be compared, so verification
             // fails with the read map and the reason.
             if (carrier == null || carrier.IsInit == false || carrier.SlotMap == null)
@@ -574,10 +585,6 @@ namespace SecsGem.Core.Application.E87
                 _slotMapStateMachine.CheckToPostMessage((int)E87CarrierSlotMapMsg.SlotMapVerficationFail, new object[] {slotmap,reason});
                 return;
             }
-            // The map is stored and marked read before matching, so ProceedWithCarrier can run the
-            // match again from the stored result.
-            _slotmapResult = slotmap;
-            _isSlotmapRead = true;
             CreateProcessJobMapping(carrier,slotmap);
             
            
