@@ -371,13 +371,12 @@ namespace SecsGem.Core.Application.Tests
         }
 
         /// <summary>
-        /// Online remote, port 1 homed, empty and ready to load. A port that went in service
-        /// before it was homed stays blocked, so it is cleared, which checks it again.
+        /// Online remote, port 1 empty and ready to load; a port not ready yet is cleared, which
+        /// checks it again.
         /// </summary>
         private static void Ready()
         {
             TestHost.OnlineRemote();
-            Port.OnLPHomed();
             if (State() != "ReadyToLoad///")
                 Clear();
         }

@@ -1,4 +1,5 @@
 using Aitex.Core.RT.OperationCenter;
+using SecsGem.Core.Application.E87;
 using SecsGem.Core.ItemModel;
 using SecsGem.Core.Utility;
 using SecsGem.Hsms.Core;
@@ -15,8 +16,8 @@ namespace SecsGem.Core.Application.Tests
 {
     /// <summary>
     /// The tool runtime's part for the tests: the application is a process-wide singleton, so it is
-    /// initialised once, with a copy of Config/gem.xml, the test equipment command and two ports,
-    /// and the host side of the driver is connected.
+    /// initialised once, with a copy of Config/gem.xml, the test equipment command and two homed
+    /// ports, and the host side of the driver is connected.
     /// </summary>
     public static class TestHost
     {
@@ -42,6 +43,8 @@ namespace SecsGem.Core.Application.Tests
             File.Copy(Path.Combine(AppContext.BaseDirectory, "Config", "gem.xml"), GemPath);
             App.EquipmentCommand = Command;
             App.Initialize(GemPath, 2);
+            foreach (var port in E87LoadPortManager.Instance.GetAll())
+                port.OnLPHomed();
             OP.DoOperation(SecsGemKeys.GemCommand, SecsGemKeys.StartModuleComms);
             App._secsGemEquipment.HostConnect();
             return App._secsGemEquipment;
