@@ -30,11 +30,7 @@ namespace MECF.Framework.Common.Jobs
 
     public enum EnumControlJobState
     {
-        Queued,
-        Selected,
-        WaitingForStart,
         Executing,
-        Paused,
         Completed,
     }
 }

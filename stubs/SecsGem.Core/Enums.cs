@@ -34,7 +34,6 @@ namespace SecsGem.Core.SecsEnumData
     public enum SecsACKC10 : byte
     {
         Accepted = 0,
-        NotDisplayed = 1,
     }
 
     /// <summary>
@@ -43,7 +42,6 @@ namespace SecsGem.Core.SecsEnumData
     public enum SecsRSDA : byte
     {
         OK = 0,
-        Busy = 1,
         NoSpooledData = 2,
     }
 
@@ -72,7 +70,6 @@ namespace SecsGem.Core.EnumData
         UNKNOWN = 0,
         EQU_OFFLINE = 1,
         ATTEMPT_ONLINE = 2,
-        HOST_OFFLINE = 3,
         ONLINE_LOCAL = 4,
         ONLINE_REMOTE = 5,
     }
