@@ -13,8 +13,9 @@ using System.Linq;
 namespace SecsGem.Core.Application.E87
 {
     /// <summary>
-    /// Routes SECS stream 3 carrier and load port messages to their handlers; each handler sends
-    /// its own reply, so Analyse returns true even for functions it does not handle.
+    /// Routes SECS stream 3 carrier and load port messages, and S14F1 carrier attribute requests,
+    /// to their handlers; each handler sends its own reply, so Analyse returns true even for
+    /// functions it does not handle.
     /// </summary>
     public class E87CarrierAnalyser : Analyser
     {
@@ -39,6 +40,9 @@ namespace SecsGem.Core.Application.E87
                     break;
                 case "S3F31":
                     HandleTagWrite(secsMessage);
+                    break;
+                case "S14F1":
+                    HandleGetAttr(secsMessage);
                     break;
             }
             return true;
@@ -295,6 +299,34 @@ namespace SecsGem.Core.Application.E87
             }
 
             SecsMessage s = E87SecsMessageFactory.CreateS3F31ReplyMessage(ModuleName, secsMessage.Header, result, reason);
+            m_secsGemEquipment?.SendMessage(s);
+        }
+
+        /// <summary>
+        /// S14F1 GetAttr for carriers: element 2 lists the carrier ids and element 4 the attribute
+        /// ids, an empty list asking for every attribute. An unknown carrier is passed on as null.
+        /// </summary>
+        public void HandleGetAttr(SecsMessage secsMessage)
+        {
+            Item messageItem = secsMessage.Data;
+            Item objIdListItem = messageItem.DataItems[2];
+            List<string> objIds = new List<string>();
+            List<E87Carrier> carriers = new List<E87Carrier>();
+            for (int i = 0; i < objIdListItem.Count(); i++)
+            {
+                string objId = objIdListItem.DataItems[i].GetString();
+                objIds.Add(objId);
+                carriers.Add(Singleton<E87CarrierManager>.Instance.GetCarrier(objId));
+            }
+
+            Item attrIdListItem = messageItem.DataItems[4];
+            List<string> attrIds = new List<string>();
+            for (int i = 0; i < attrIdListItem.Count(); i++)
+            {
+                attrIds.Add(attrIdListItem.DataItems[i].GetString());
+            }
+
+            SecsMessage s = E87SecsMessageFactory.CreateS14F2ReplyMessage(ModuleName, secsMessage.Header, objIds, carriers, attrIds);
             m_secsGemEquipment?.SendMessage(s);
         }
 

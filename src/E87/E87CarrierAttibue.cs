@@ -1,7 +1,7 @@
 namespace SecsGem.Core.Application.E87
 {
     /// <summary>
-    /// S3F17 carrier attribute names, lower case because they are matched after ToLower.
+    /// S3F17 and S14F1 carrier attribute names, lower case because they are matched after ToLower.
     /// </summary>
     public class E87CarrierAttibue
     {
@@ -13,7 +13,7 @@ namespace SecsGem.Core.Application.E87
         public const string SLOTMAPSTATUS = "slotmapstatus";
         public const string SUBSTRATECOUNT = "substratecount";
         public const string USAGE = "usage";
-        public const string CARRIERCONTENTMAP = "carriercontentmap";
+        public const string CARRIERCONTENTMAP = "contentmap";
         public const string SLOTMAP = "slotmap";
     }
 }

@@ -5,6 +5,7 @@ using SecsGem.Hsms.Core;
 using SecsGem.Core.ItemModel;
 using System.Collections.Generic;
 using SecsGem.Core.Application.E87;
+using SecsGem.Core.Application.E87.Model;
 
 namespace SecsGem.Core.Application.E87
 {
@@ -129,6 +130,95 @@ namespace SecsGem.Core.Application.E87
             ListItem.AddItem(errListItem);
             return new SecsMessage(header, ListItem, false);
         }
+        /// <summary>
+        /// 创建S14F2的回复消息: L,2 &lt;L,n &lt;L,2 &lt;A OBJID&gt; &lt;L,a &lt;L,2 &lt;A ATTRID&gt; ATTRDATA&gt;&gt;&gt;&gt;
+        /// &lt;L,2 &lt;U1 OBJACK&gt; &lt;L,p &lt;L,2 &lt;U4 ERRCODE&gt; &lt;A ERRTEXT&gt;&gt;&gt;&gt;
+        /// </summary>
+        /// <param name="moduleName">模块名称</param>
+        /// <param name="sender">发送的s14f1的消息头</param>
+        /// <param name="objIds">请求的Carrier id</param>
+        /// <param name="carriers">与objIds对应的Carrier, 不存在时为null</param>
+        /// <param name="attrIds">请求的属性, 为空时回复全部属性</param>
+        /// <returns></returns>
+        public static SecsMessage CreateS14F2ReplyMessage(string moduleName, SecsMessageHeader sender,
+            List<string> objIds, List<E87Carrier> carriers, List<string> attrIds)
+        {
+            var header = SecsMessageHeaderBuilder.Instance.BuilderReplyHeader(sender);
+            var encoding = SecsGemDataUtil.GetEncoding(moduleName);
+            if (attrIds.Count == 0)
+            {
+                attrIds = new List<string> { E87CarrierAttibue.CARRIERID, E87CarrierAttibue.CAPACITY, E87CarrierAttibue.CARRIERIDSTATUS,
+                    E87CarrierAttibue.CARRIERACCESSINGSTATUS, E87CarrierAttibue.LOCATIONID, E87CarrierAttibue.SLOTMAPSTATUS,
+                    E87CarrierAttibue.SUBSTRATECOUNT, E87CarrierAttibue.USAGE, E87CarrierAttibue.SLOTMAP, E87CarrierAttibue.CARRIERCONTENTMAP };
+            }
+
+            Item objListItem = new ListItem();
+            Item errListItem = new ListItem();
+            // An unknown carrier (ERRCODE 3) or attribute (ERRCODE 4) adds one error; the object
+            // stays in the list with the attributes that were found.
+            for (int idx = 0; idx < objIds.Count; idx++)
+            {
+                Item attrListItem = new ListItem();
+                objListItem.AddItem(new ListItem(new StringItem(DataFormat.ASCII, objIds[idx], encoding), attrListItem));
+                if (carriers[idx] == null)
+                {
+                    errListItem.AddItem(new ListItem(new UIntItem(3), new StringItem(DataFormat.ASCII, objIds[idx] + " no exist", encoding)));
+                    continue;
+                }
+                foreach (string attrId in attrIds)
+                {
+                    Item attrData = CreateCarrierAttributeItem(carriers[idx], attrId.ToLower(), encoding);
+                    if (attrData == null)
+                    {
+                        errListItem.AddItem(new ListItem(new UIntItem(4), new StringItem(DataFormat.ASCII, attrId + " no exist", encoding)));
+                        continue;
+                    }
+                    attrListItem.AddItem(new ListItem(new StringItem(DataFormat.ASCII, attrId, encoding), attrData));
+                }
+            }
+
+            SecsOBJACK objack = errListItem.Count() == 0 ? SecsOBJACK.Accepted : SecsOBJACK.NotAccepted;
+            Item statusItem = new ListItem(new ByteItem((byte)objack), errListItem);
+            return new SecsMessage(header, new ListItem(objListItem, statusItem), false);
+        }
+
+        /// <summary>
+        /// 属性值: 文本为A, 数量和状态为U1, slot map为U1列表, content map为 L,2 &lt;A LOTID&gt; &lt;A SUBSTID&gt; 列表;
+        /// 未知属性返回null
+        /// </summary>
+        private static Item CreateCarrierAttributeItem(E87Carrier carrier, string attrId, System.Text.Encoding encoding)
+        {
+            switch (attrId)
+            {
+                case E87CarrierAttibue.CARRIERID:
+                    return new StringItem(DataFormat.ASCII, carrier.ObjectId, encoding);
+                case E87CarrierAttibue.CAPACITY:
+                    return new ByteItem((byte)carrier.Capacity);
+                case E87CarrierAttibue.CARRIERIDSTATUS:
+                    return new ByteItem((byte)carrier.CarrierIdStatus);
+                case E87CarrierAttibue.CARRIERACCESSINGSTATUS:
+                    return new ByteItem((byte)carrier.CarrierAccessingStatus);
+                case E87CarrierAttibue.LOCATIONID:
+                    return new StringItem(DataFormat.ASCII, carrier.LocationId, encoding);
+                case E87CarrierAttibue.SLOTMAPSTATUS:
+                    return new ByteItem((byte)carrier.SlotMapStatus);
+                case E87CarrierAttibue.SUBSTRATECOUNT:
+                    return new ByteItem((byte)carrier.SubstrateCount);
+                case E87CarrierAttibue.USAGE:
+                    return new StringItem(DataFormat.ASCII, carrier.Usage, encoding);
+                case E87CarrierAttibue.SLOTMAP:
+                    Item slotMapItem = new ListItem();
+                    carrier.SlotMap?.ForEach(slot => slotMapItem.AddItem(new ByteItem((byte)slot)));
+                    return slotMapItem;
+                case E87CarrierAttibue.CARRIERCONTENTMAP:
+                    Item contentMapItem = new ListItem();
+                    carrier.ContentMap?.ForEach(map => contentMapItem.AddItem(new ListItem(
+                        new StringItem(DataFormat.ASCII, map.LotId, encoding), new StringItem(DataFormat.ASCII, map.SubstrateId, encoding))));
+                    return contentMapItem;
+            }
+            return null;
+        }
+
         /// <summary>
         /// CAACK和REASON 消息回复消息生成函数
         /// </summary>

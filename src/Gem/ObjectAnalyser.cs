@@ -20,7 +20,8 @@ namespace SecsGem.Core.Application.Gem
                 Analyser analyser = new E87CarrierAnalyser()
                 {
                     SecsGemEquipment = m_secsGemEquipment,
-                    EquipmentCommand = m_equipmentCommand
+                    EquipmentCommand = m_equipmentCommand,
+                    ModuleName = ModuleName
                 };
                 return analyser.Analyse(secsMessage);
             }

@@ -13,14 +13,15 @@ using SecsGem.Core.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace SecsGem.Core.Application.Tests
 {
     /// <summary>
-    /// E87 carriers and load ports through the application: host S3 messages in, the runtime's
-    /// load-port callbacks on port 1, and the replies, EV notifications, carrier records and port
-    /// DATA they give. Each test leaves port 1 empty, idle and ready to load.
+    /// E87 carriers and load ports through the application: host S3 and S14F1 messages in, the
+    /// runtime's load-port callbacks on port 1, and the replies, EV notifications, carrier records
+    /// and port DATA they give. Each test leaves port 1 empty, idle and ready to load.
     /// </summary>
     public class E87Tests : IDisposable
     {
@@ -321,6 +322,46 @@ namespace SecsGem.Core.Application.Tests
             }
         }
 
+        [Fact]
+        public void ObjectAttributesOfACarrierAtThePort()
+        {
+            Ready();
+            try
+            {
+                Port.CarrierArrive();
+                Port.CarrierIDReadSuccess("C12A");
+                Until("TransferBlocked", "WaitingForHost", "NotRead", "NotAccessed");
+                AssertAck(Action("ProceedWithCarrier", "C12A", Content(3, 1)));
+                Until("TransferBlocked", "IdVerificationOk", "NotRead", "NotAccessed");
+
+                // No attribute ids: every attribute, in the SEMI E87 formats.
+                var all = GetAttr(new[] { "C12A" }).Data;
+                Assert.Equal("C12A", all[0][0][0].GetString());
+                Assert.Equal(new[]
+                {
+                    "carrierid <A \"C12A\">", "capacity <U1 2>", "carrieridstatus <U1 2>", "carrieraccessingstatus <U1 0>",
+                    "locationid <A \"LP1\">", "slotmapstatus <U1 0>", "substratecount <U1 1>", "usage <A \"\">",
+                    "slotmap <L [2] <U1 3> <U1 1> >", "contentmap <L [2] <L [2] <A \"LOT1\"> <A \"W0\"> > <L [2] <A \"LOT1\"> <A \"\"> > >",
+                }, all[0][0][1].DataItems.Select(a => a[0].GetString() + " " + Sml(a[1])));
+                Assert.Equal("<L [2] <U1 0> <L [0] > >", Sml(all[1]));
+
+                // An unknown carrier stays in the list with no attributes and gives one error.
+                Assert.Equal("<L [2] <L [2] <L [2] <A \"C12A\"> <L [2] <L [2] <A \"CarrierID\"> <A \"C12A\"> > <L [2] <A \"Capacity\"> <U1 2> > > > "
+                    + "<L [2] <A \"C12X\"> <L [0] > > > <L [2] <U1 1> <L [1] <L [2] <U4 3> <A \"C12X no exist\"> > > > >",
+                    Sml(GetAttr(new[] { "C12A", "C12X" }, "CarrierID", "Capacity").Data));
+
+                // An unknown attribute gives one error; the ones found are still sent.
+                var unknown = GetAttr(new[] { "C12A" }, "Capacity", "Colour").Data;
+                Assert.Equal("<L [1] <L [2] <A \"C12A\"> <L [1] <L [2] <A \"Capacity\"> <U1 2> > > > >", Sml(unknown[0]));
+                Assert.Equal("<L [2] <U1 1> <L [1] <L [2] <U4 4> <A \"Colour no exist\"> > > >", Sml(unknown[1]));
+                Assert.False(TestHost.Send(14, 1, new ListItem(TestHost.A(""), TestHost.A("Substrate"), new ListItem(), new ListItem(), new ListItem())));
+            }
+            finally
+            {
+                Clear("C12A");
+            }
+        }
+
         private static E87LoadPort Port
         {
             get { return Singleton<E87LoadPortManager>.Instance.GetLoadPort(1); }
@@ -399,6 +440,25 @@ namespace SecsGem.Core.Application.Tests
             Until(() => Data("IsReserved") == "False" && Port.AssociatedCarrierId == "");
         }
 
+        /// <summary>
+        /// S14F1 GetAttr for carriers: OBJSPEC, OBJTYPE E87, the carrier ids, no filter, the
+        /// attribute ids; returns the S14F2.
+        /// </summary>
+        private static SecsMessage GetAttr(string[] carrierIds, params string[] attrIds)
+        {
+            TestHost.Send(14, 1, new ListItem(TestHost.A(""), TestHost.A("E87"), new ListItem(carrierIds.Select(TestHost.A).ToArray()),
+                new ListItem(), new ListItem(attrIds.Select(TestHost.A).ToArray())));
+            return HostSide.Expect(14, 2);
+        }
+
+        /// <summary>
+        /// The item's SML on one line.
+        /// </summary>
+        private static string Sml(Item item)
+        {
+            return Regex.Replace(item.ToString(), @"\s*\n\s*", " ");
+        }
+
         private static SecsMessage Send(byte function, params Item[] body)
         {
             TestHost.Send(3, function, new ListItem(body));
@@ -449,7 +509,7 @@ namespace SecsGem.Core.Application.Tests
                 new ListItem(TestHost.A("Capacity"), new ByteItem((byte)slotMap.Length)),
                 new ListItem(TestHost.A("SubstrateCount"), new ByteItem((byte)slotMap.Count(s => s != 1))),
                 new ListItem(TestHost.A("SlotMap"), slots),
-                new ListItem(TestHost.A("CarrierContentMap"), content),
+                new ListItem(TestHost.A("ContentMap"), content),
             };
         }
 

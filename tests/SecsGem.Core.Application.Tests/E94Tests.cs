@@ -261,7 +261,7 @@ namespace SecsGem.Core.Application.Tests
             Port.CarrierIDReadSuccess(carrierId);
             Assert.True(TestHost.WaitUntil(() => Port.CarrierIdStatus == CarrierIdStatus.WaitingForHost));
             var attributes = new ListItem(Pair("Capacity", new ByteItem(2)), Pair("SubstrateCount", new ByteItem(1)),
-                Pair("CarrierContentMap", new ListItem(new ListItem(TestHost.A("L1"), TestHost.A("W1")), new ListItem())),
+                Pair("ContentMap", new ListItem(new ListItem(TestHost.A("L1"), TestHost.A("W1")), new ListItem())),
                 Pair("SlotMap", new ListItem(new ByteItem(3), new ByteItem(1))));
             Reply(3, 17, new ListItem(new UIntItem(1), TestHost.A("ProceedWithCarrier"), TestHost.A(carrierId), new ByteItem(2), attributes));
             Port.MappingComplete(carrierId, "10");

@@ -168,14 +168,5 @@ namespace SecsGem.Core.Application.Tests
                     Assert.Equal(lines.Select(l => "ShowTerminalMessage " + l), Command.Calls.Where(c => c.EndsWith(id)));
             }
         }
-
-        [Fact]
-        public void ObjectRequestsNamingE87GoToTheCarrierAnalyser()
-        {
-            OnlineRemote();
-
-            Assert.True(Send(14, 1, new ListItem(A("OBJ"), A("e87"), new ListItem(), new ListItem(), new ListItem())));
-            Assert.False(Send(14, 1, new ListItem(A("OBJ"), A("Substrate"), new ListItem(), new ListItem(), new ListItem())));
-        }
     }
 }
