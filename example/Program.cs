@@ -85,6 +85,8 @@ namespace Example
 
         public bool deleteSequence(string ppid)
         {
+            if (!File.Exists(RecipeFile(ppid)))
+                return false;
             File.Delete(RecipeFile(ppid));
             return true;
         }

@@ -157,15 +157,10 @@ namespace SecsGem.Core.Application.E40
                                 {
                                     varData.Value = ItemUtil.GetItem(varData.ValueType, objDataId[varData.LogicalName], SecsGemDataUtil.GetEncoding(moduleName));
                                 }
-                                // When dvid is given and lacks this name, the variable is sent
-                                // empty, even if objDvid has a value for it. objDvid is only
-                                // checked when dvid is null or contains the name.
-                                if (dataId != null && !dataId.ContainsKey(varData.LogicalName))
-                                {
-                                    vids.Add(varData.Id);
-                                    vidValues.Add(ItemUtil.GetEmptyItem(varData.ValueType, SecsGemDataUtil.GetEncoding(moduleName)));
-                                }
-                                else if (objDataId != null && !objDataId.ContainsKey(varData.LogicalName))
+                                // When a dictionary is given but none holds this name, the
+                                // variable is sent empty.
+                                if ((dataId != null || objDataId != null) && dataId?.ContainsKey(varData.LogicalName) != true
+                                    && objDataId?.ContainsKey(varData.LogicalName) != true)
                                 {
                                     vids.Add(varData.Id);
                                     vidValues.Add(ItemUtil.GetEmptyItem(varData.ValueType, SecsGemDataUtil.GetEncoding(moduleName)));
@@ -173,7 +168,7 @@ namespace SecsGem.Core.Application.E40
                                 else
                                 {
                                     // This branch is reached when neither dictionary is given, or
-                                    // when the present dictionaries contain the name. It sends the
+                                    // when a given dictionary holds the name. It sends the
                                     // current value, or an empty item if there is none.
                                     vids.Add(varData.Id);
                                     if (varData.Value != null)

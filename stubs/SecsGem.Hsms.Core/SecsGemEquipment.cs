@@ -1,6 +1,6 @@
 // Stand-in for the HSMS SECS/GEM driver (SecsGem.Hsms.Core): a plain in-process link to the factory
-// host, with no sockets. The host side (HostConnect, HostSend, HostMessages) is for the runtime and
-// tests: it plays the factory host.
+// host, with no sockets. The host side (HostConnect, HostDisconnect, HostSend, HostMessages) is for
+// the runtime and tests: it plays the factory host.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -116,6 +116,16 @@ namespace SecsGem.Hsms.Core
         }
 
         /// <summary>
+        /// Host side: the host drops the link.
+        /// </summary>
+        public void HostDisconnect()
+        {
+            _selected = false;
+            if (IsRunning)
+                Report(CommunicationState.NOT_CONNECTED);
+        }
+
+        /// <summary>
         /// Host side: a message from the host; the result is the application's.
         /// </summary>
         public bool HostSend(SecsMessage message)
@@ -156,12 +166,12 @@ namespace SecsGem.Hsms.Core
 
         public void EnableSpooling()
         {
-            SpoolingManager.Instance.IsActive = true;
+            SpoolingManager.Instance.IsEnabled = true;
         }
 
         public void DisableSpooling()
         {
-            SpoolingManager.Instance.SetInActive();
+            SpoolingManager.Instance.IsEnabled = false;
         }
 
         /// <summary>

@@ -45,6 +45,12 @@ namespace SecsGem.Core.Application.Tests
                 Assert.Equal(5000, Driver.Options.Port);
                 Driver.HostConnect();
                 Assert.Equal(new[] { "NOT_CONNECTED:ATTEMPT_ONLINE", "Connected:UNKNOWN", "SELECTED:EQU_OFFLINE" }, seen);
+
+                Driver.HostDisconnect();
+                Assert.Equal(ControlState.ATTEMPT_ONLINE, App.ControlState);
+                Assert.Equal("NOT_CONNECTED", DATA.Poll(SecsGemKeys.EqupmentStatus));
+                Driver.HostConnect();
+                Assert.Equal(new[] { "NOT_CONNECTED:ATTEMPT_ONLINE", "Connected:UNKNOWN", "SELECTED:EQU_OFFLINE" }, seen.Skip(3));
             }
             finally
             {
@@ -229,6 +235,9 @@ namespace SecsGem.Core.Application.Tests
             Assert.Equal(job, jobEvent[2].GetString());
             Assert.Equal(new[] { "1001", "2001", "2002" }, jobEvent[3].DataItems.Select(pair => pair[0].GetValue()));
             Assert.Equal(new[] { job, "R-9" }, jobEvent[3].DataItems.Skip(1).Select(pair => pair[1].GetString()));
+
+            App.NotifyProcessJob(job, "ProcessJobEvent", new Dictionary<string, string> { { "ProcessJobID", job } }, new Dictionary<string, object> { { "RecipeID", "R-10" } });
+            Assert.Equal(new[] { job, "R-10" }, Expect(16, 9).Data[3].DataItems.Skip(1).Select(pair => pair[1].GetString()));
         }
 
         [Fact]
@@ -242,9 +251,21 @@ namespace SecsGem.Core.Application.Tests
                 Assert.True(Send(6, 23, new ByteItem(0)));
                 Assert.NotNull(Expect(5, 1));
                 Assert.Equal("0", Expect(6, 24).Data.GetValue());
+
+                // A reselect sets the spool inactive; spooling stays enabled for the next link drop.
+                Setting(SecsGemKeys.WaitForLocalMode, "1");
+                Reconnect();
+                Driver.HostDisconnect();
+                App.NotifyAlarm("EquipmentAlarm", null, null);
+                OnlineRemote();
+                Assert.True(Send(6, 23, new ByteItem(0)));
+                Assert.NotNull(Expect(5, 1));
             }
             finally
             {
+                Setting(SecsGemKeys.WaitForLocalMode, "0");
+                Reconnect();
+                OnlineRemote();
                 TestHost.Gem(SecsGemKeys.DisableSpooling);
                 SpoolingManager.Instance.Purge();
             }
