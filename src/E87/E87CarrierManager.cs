@@ -53,18 +53,7 @@ namespace SecsGem.Core.Application.E87
         /// </summary>
         public E87Carrier CreateCarrier(string carrierId, int lpId)
         {
-            if (!IsCarrierRegistered(carrierId))
-            {
-                E87Carrier carrier = new E87Carrier();
-                carrier.ObjectId = carrierId;
-                carrier.LocationId = string.Format("LP{0}", lpId);
-                AddCarrier(carrier);
-                return carrier;
-            }
-            else
-            {
-                return GetCarrier(carrierId);
-            }
+            return db.GetOrAdd(carrierId, id => new E87Carrier() { ObjectId = id, LocationId = string.Format("LP{0}", lpId) });
         }
 
         /// <summary>

@@ -267,7 +267,7 @@ namespace SecsGem.Core.Application.E87
             //当前惟独还没有完整，继续判断是否已经验证完成了
             if (CarrierIdStatus != CarrierIdStatus.IdVerificationOk)
             {
-                // This is read before posting WaitingVerification, because posting can change the
+                // This is read before posting ProceedWithCarrier, because posting can change the
                 // status this check depends on.
                 bool carrierIdReading = (_carrierIdStateMachine.CarrierIdStatus == CarrierIdStatus.WaitingForHost);
                 bool sendRes = _carrierIdStateMachine.CheckToPostMessage((int)E87CarrierIdStateMsg.ProceedWithCarrier, out reason,  carrier);

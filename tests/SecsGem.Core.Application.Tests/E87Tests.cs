@@ -44,6 +44,18 @@ namespace SecsGem.Core.Application.Tests
             var device = LoadPort.GetLoadPort("LP1");
             try
             {
+                // A notified carrier read at the port waits for the host, whose proceed verifies the id.
+                AssertAck(Action("CarrierNotification", "C15H", Content(3, 1)));
+                Port.CarrierArrive();
+                Until("TransferBlocked", "", "", "");
+                Port.CarrierIDReadSuccess("C15H");
+                Until("TransferBlocked", "WaitingForHost", "NotRead", "NotAccessed");
+                Assert.True(Notified("CarrierIdStatus", ("PortID", 1), ("CarrierIDStatus", "C15H"), ("CarrierIDStatusAfter", 1)));
+                AssertAck(Action("ProceedWithCarrier", "C15H"));
+                Until("TransferBlocked", "IdVerificationOk", "NotRead", "NotAccessed");
+                Assert.Equal(CarrierIdStatus.IdVerificationOk, Carriers.GetCarrier("C15H").CarrierIdStatus);
+                Clear("C15H");
+
                 AssertAck(Action("Bind", "C15A", Content(3, 1)));
                 Until("ReadyToLoad", "IdNotRead", "NotRead", "NotAccessed");
                 Assert.Equal("True", Data("IsReserved"));

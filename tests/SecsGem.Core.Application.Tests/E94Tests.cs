@@ -259,7 +259,7 @@ namespace SecsGem.Core.Application.Tests
             Port.OnLPHomed();
             Port.CarrierArrive();
             Port.CarrierIDReadSuccess(carrierId);
-            Assert.True(TestHost.WaitUntil(() => Port.CarrierIdStatus == CarrierIdStatus.WaitingForHost));
+            Assert.True(TestHost.WaitUntil(() => Port.CarrierIdStatus == CarrierIdStatus.WaitingForHost && Port.SlotMapStatus == SlotMapStatus.NotRead));
             var attributes = new ListItem(Pair("Capacity", new ByteItem(2)), Pair("SubstrateCount", new ByteItem(1)),
                 Pair("ContentMap", new ListItem(new ListItem(TestHost.A("L1"), TestHost.A("W1")), new ListItem())),
                 Pair("SlotMap", new ListItem(new ByteItem(3), new ByteItem(1))));
@@ -290,7 +290,7 @@ namespace SecsGem.Core.Application.Tests
             {
                 Port.UnloadComplete();
                 Port.CarrerRemove(carrierId);
-                TestHost.WaitUntil(() => (int)Port.CarrierIdStatus == 99 && Port.TransferState == LoadPortTransferState.ReadyToLoad);
+                TestHost.WaitUntil(() => (int)Port.CarrierIdStatus == 99 && (int)Port.SlotMapStatus == 99 && Port.TransferState == LoadPortTransferState.ReadyToLoad);
             }
             TestHost.Drain();
         }

@@ -58,6 +58,7 @@ namespace SecsGem.Core.Application.E87.E87StateMachines
             // A successful ID read in NoState skips IdNotRead and waits for the host straight
             // away.
             Transition(E87CarrierIdState.NoState, E87CarrierIdStateMsg.IdReadSuccess, E87HostCommandConfirm, E87CarrierIdState.WaitingForHost);
+            Transition(E87CarrierIdState.NoState, E87CarrierIdStateMsg.IdReadSuccessCheckFail, E87HostCommandConfirm, E87CarrierIdState.WaitingForHost);
 
             // ProceedWithCarrier is accepted in NoState and IdNotRead; if a carrier is placed, the
             // RFID is read again and the state stays at or moves to IdNotRead.
