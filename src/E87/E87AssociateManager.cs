@@ -31,9 +31,9 @@ namespace SecsGem.Core.Application.E87
 
         public string LoadportHasAssociatedCarrier(int lpId)
         {
-            if (_loadPortToCarrierDict.ContainsKey(lpId))
+            if (_loadPortToCarrierDict.TryGetValue(lpId, out string carrierId))
             {
-                return _loadPortToCarrierDict[lpId];
+                return carrierId;
             }
             else
             {

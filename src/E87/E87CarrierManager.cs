@@ -25,11 +25,10 @@ namespace SecsGem.Core.Application.E87
 
         public E87Carrier GetCarrier(string carrierId)
         {
-            // Another thread can remove the entry between the check and the read, which would make
-            // the indexer throw.
-            if (db.ContainsKey(carrierId))
+            // One read, so an entry removed by another thread gives null rather than a throw.
+            if (db.TryGetValue(carrierId, out E87Carrier carrier))
             {
-                return db[carrierId];
+                return carrier;
             }
             return null;
         }

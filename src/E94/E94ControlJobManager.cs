@@ -192,11 +192,12 @@ namespace SecsGem.Core.Application.E94
             if (!ctrolJobBussinessQueue.ContainsKey(job.ObjectId))
                 return;
 
-            // Set before business.Selected(), so the job counts as current even if the state
-            // machine rejects the Select trigger.
+            // Set before business.Selected(). A machine that has not handled its Queue message yet
+            // rejects the Select trigger; the job is then not current and the next tick tries again.
             currentCtrolJobId = job.ObjectId;
             E94ControlJobBusiness business = ctrolJobBussinessQueue[job.ObjectId];
-            business.Selected();
+            if (!business.Selected())
+                currentCtrolJobId = string.Empty;
         }
 
         #region 外部接口

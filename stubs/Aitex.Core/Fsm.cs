@@ -116,9 +116,10 @@ namespace Aitex.Core.RT.Fsm
             {
                 if (route.Action(args))
                 {
-                    if (route.To != _state)
-                        Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} [FSM] {_name}: {StateName(_state)} -> {StateName(route.To)}");
+                    int from = _state;
                     _state = route.To;
+                    if (route.To != from)
+                        Console.WriteLine($"{DateTime.Now:HH:mm:ss.fff} [FSM] {_name}: {StateName(from)} -> {StateName(route.To)}");
                 }
             }
             catch (Exception ex)
