@@ -281,9 +281,9 @@ namespace SecsGem.Core.Application.E40
 
             var replyData = new ListItem();
             var transportJobIdCount = jobids.Count;
-            // A single id is sent as a bare ASCII item. Zero ids or several ids are sent as a
-            // list, so an empty list gives an empty list item.
-            if (transportJobIdCount == 1)
+            // The S16F6 and S16F12 replies carry their one id as a bare ASCII item. The S16F16 and
+            // S16F18 replies carry a list of ids, also of one id or none.
+            if (transportJobIdCount == 1 && (sender.Function == 5 || sender.Function == 11))
             {
                 //Trasnport job id  count is 1,transport id just one item
                 var projobid = new StringItem(DataFormat.ASCII, jobids[0], SecsGemDataUtil.GetEncoding(moduleName));

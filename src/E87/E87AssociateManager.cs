@@ -1,5 +1,6 @@
 using Aitex.Core.Util;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 
 namespace SecsGem.Core.Application.E87
 {
@@ -61,23 +62,23 @@ namespace SecsGem.Core.Application.E87
         {
             string outCarrierId;
             _loadPortToCarrierDict.TryRemove(lpId, out outCarrierId);
-            // The reverse entry is removed only if the port actually had a carrier.
+            // The reverse entry is removed only if the port actually had a carrier and that
+            // carrier is still linked to this port.
             if (!string.IsNullOrEmpty(outCarrierId))
             {
-                int outPortId;
-                _carrierToPortDict.TryRemove(outCarrierId, out outPortId);
+                _carrierToPortDict.TryRemove(new KeyValuePair<string, int>(outCarrierId, lpId));
             }
         }
 
         /// <summary>
-        /// If the carrier is unknown, outLpId is 0 and the entry for port 0 is removed.
+        /// An unknown carrier removes nothing, and the carrier's port is released only while it
+        /// still holds this carrier.
         /// </summary>
         public void RemoveCarrierAssociate(string carrierId)
         {
             int outLpId;
-            _carrierToPortDict.TryRemove(carrierId, out outLpId);
-            string outCarrierId;
-            _loadPortToCarrierDict.TryRemove(outLpId, out outCarrierId);
+            if (_carrierToPortDict.TryRemove(carrierId, out outLpId))
+                _loadPortToCarrierDict.TryRemove(new KeyValuePair<int, string>(outLpId, carrierId));
         }
     }
 }

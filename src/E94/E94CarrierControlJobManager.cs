@@ -38,9 +38,9 @@ namespace SecsGem.Core.Application.E94
             {
                 List<string> list = new List<string>();
                 list.Add(innerControlJobId);
-                // If another thread adds this key between the check and here, TryAdd fails and
-                // this internal job is lost without any error.
-                _E94CJAndInnerCJPair.TryAdd(e94ControlJObId, list);
+                // If another thread added this key since the check, the job joins that list.
+                if (!_E94CJAndInnerCJPair.TryAdd(e94ControlJObId, list))
+                    AssociateE94CJWithInnerCJ(e94ControlJObId, innerControlJobId);
             }
         }
 

@@ -66,10 +66,10 @@ namespace SecsGem.Core.Application.E94
                 HsmsLogMamager.Instance.Error(reason);
                 return false;
             }
-            // On failure this returns false with reason still empty; the cause is only logged in
-            // CheckExistState.
+            // CheckExistState logs which process job is in which state.
             if (!NewCheckProcessJobsExist())
             {
+                reason = "Start control job Abnormal: a process job of " + controlJob.ObjectId + " is not SETTING_UP or WAITING_FOR_START";
                 return false;
             }
             bool res = CheckE87Carriers(out reason);

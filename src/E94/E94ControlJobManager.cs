@@ -107,9 +107,11 @@ namespace SecsGem.Core.Application.E94
         public List<FAControlJob> GetFAControlJobs()
         {
             List<FAControlJob> fAControlJobs = new List<FAControlJob>();
-            // Copies the list before iterating so a concurrent EnQueue or Dequeue cannot break the
-            // foreach. The copy is taken without the lock.
-            List<E94ControlJob> e94ControlJobs = controlJobQueue.ToList();
+            // Copies the list under the lock before iterating so a concurrent EnQueue or Dequeue
+            // cannot break the copy or the foreach.
+            List<E94ControlJob> e94ControlJobs;
+            lock (controlJobQueue)
+                e94ControlJobs = controlJobQueue.ToList();
             foreach (E94ControlJob job in e94ControlJobs)
             {
                 FAControlJob fAControlJob = new FAControlJob();
@@ -466,9 +468,9 @@ namespace SecsGem.Core.Application.E94
             reason = string.Empty;
             lock (controlJobQueue)
             {
-                // Moves the matching job to the head without changing any state. It takes effect
-                // on the next tick only if no job is current and the moved job is in the Queued
-                // state.
+                // Moves the matching job to the head, or right behind a current job that holds the
+                // head, without changing any state. It takes effect on the next tick only if no job
+                // is current and the moved job is in the Queued state.
                 int i = controlJobQueue.FindIndex((E94ControlJob item) => item.ObjectId == controlJob.ObjectId);
                 if (i == -1)
                 {
@@ -476,7 +478,7 @@ namespace SecsGem.Core.Application.E94
                     return false;
                 }
                 controlJobQueue.RemoveAt(i);
-                controlJobQueue.Insert(0, controlJob);
+                controlJobQueue.Insert(controlJobQueue.Count > 0 && controlJobQueue[0].ObjectId == currentCtrolJobId ? 1 : 0, controlJob);
             }
             return true;
 
@@ -519,7 +521,7 @@ namespace SecsGem.Core.Application.E94
         /// </summary>
         public bool StartJob(string e94CJId, out string reason)
         {
-            E94ControlJobBusiness business = ctrolJobBussinessQueue[e94CJId];
+            ctrolJobBussinessQueue.TryGetValue(e94CJId, out E94ControlJobBusiness business);
             if (business != null)
             {
                 if (business.State != E94ControlJobState.WaitingForStart)

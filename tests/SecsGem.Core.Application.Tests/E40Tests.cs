@@ -48,7 +48,9 @@ namespace SecsGem.Core.Application.Tests
                 AssertAck(command, true);
                 Assert.True(Called("ExcuteCommand START " + job + ",fast"));
 
-                AssertAck(Send(17, new ListItem(TestHost.A(job))), true);
+                var dequeued = Send(17, new ListItem(TestHost.A(job)));
+                Assert.Equal(job, dequeued.Data.DataItems[0].DataItems[0].GetString());
+                AssertAck(dequeued, true);
                 Assert.False(Jobs.IsContained(job));
             }
             finally

@@ -250,6 +250,7 @@ namespace SecsGem.Core.Application.Tests
                 Port.LoadComplete();
                 Port.UnloadComplete();
                 Until("ReadyToUnLoad", "IdVerificationOk", "VerificationOk", "NotAccessed");
+                Assert.True(Notified("LoadPortTransferStateChanged", ("PortID", 1), ("PortTransferState", 2)));
                 Assert.True(Notified("LoadPortDataChanged", ("PortID", 1), ("PortTransferState", 2), ("PortCarrierID", "C17A")));
 
                 Port.CarrerRemove("C17A");
@@ -331,6 +332,29 @@ namespace SecsGem.Core.Application.Tests
             {
                 OP.DoOperation(SecsGemKeys.ProcessJobStateChanged, "PJ17E", EnumProcessJobState.PROCESS_COMPLETE);
                 Clear("C17E");
+            }
+        }
+
+        [Fact]
+        public void RemovingALinkLeavesTheLinksOfOtherCarriersAndPorts()
+        {
+            var links = Singleton<E87AssociateManager>.Instance;
+            try
+            {
+                // Port 8 went from C18A to C18B; C18C went from port 7 to port 9.
+                links.Associate("C18A", 8);
+                links.Associate("C18B", 8);
+                links.RemoveCarrierAssociate("C18A");
+                Assert.Equal("C18B", links.LoadportHasAssociatedCarrier(8));
+                links.Associate("C18C", 7);
+                links.Associate("C18C", 9);
+                links.RemoveLoadportAssociateCarrier(7);
+                Assert.Equal(9, links.CarrierHasBeenAssociatedLoadPort("C18C"));
+            }
+            finally
+            {
+                links.RemoveLoadportAssociateCarrier(8);
+                links.RemoveLoadportAssociateCarrier(9);
             }
         }
 

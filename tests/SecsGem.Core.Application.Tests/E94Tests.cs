@@ -168,6 +168,8 @@ namespace SecsGem.Core.Application.Tests
                 Assert.True(TestHost.WaitUntil(() => Has("ControlJobWaitingForStart E94CJ5") && State("E94CJ5") == E94ControlJobState.WaitingForStart));
 
                 Assert.Equal((false, "Can not find specified ObjId:E94CJ-none"), Command("E94CJ-none", Start));
+                Assert.False(E94ControlJobService.Instance.StartJob("E94CJ-none", out string reason));
+                Assert.Equal("Can not find the control job E94CJ-none,please try again!", reason);
                 Assert.Equal((false, "Can not support specifiedPrJobCmd:9"), Command("E94CJ5", 9));
                 Assert.Equal((false, "Start control job Abnormal: E94C5 does not exist"), Command("E94CJ5", Start));
                 Assert.Equal((false, "ControlJob E94CJ5 Current State WaitingForStart, So Can Not Operation Executing!"), Command("E94CJ5", Pause));
@@ -204,6 +206,9 @@ namespace SecsGem.Core.Application.Tests
                 Assert.True(TestHost.WaitUntil(() => Has("ControlJobSelected E94CJ6") && State("E94CJ6") == E94ControlJobState.Seleced));
                 Reply(14, 9, ControlJob("E94CJ7", false, new[] { "E94C7" }, "E94PJ7"));
                 Assert.Equal((false, "Current control job object id E94CJ6 is not consistent with requesting control job object id E94CJ7."), Command("E94CJ7", Deselect));
+                // A job chosen to run next goes behind the current job, which keeps the head.
+                var manager = E94ControlJobManager.Instance;
+                Assert.True(manager.SelectParticularControlToSelected(manager.GetE94ControlJob("E94CJ7"), out _));
                 Assert.Equal((true, ""), Command("E94CJ6", Deselect));
                 Assert.True(TestHost.WaitUntil(() => Has("ControlJobWaitingForStart E94CJ7") && State("E94CJ7") == E94ControlJobState.WaitingForStart));
                 Assert.Equal(E94ControlJobState.Queued, State("E94CJ6"));

@@ -342,11 +342,11 @@ namespace SecsGem.Core.Application.E87.E87StateMachines
 
         private bool CarrierReadyToUnload(object[] arg)
         {
+            ChangeState(E87LPTransferState.READY_TO_UNLOAD);
             SerializableDictionary<string, object> valuePairs = new SerializableDictionary<string, object>();
             valuePairs[E87Service.PORT_ID] = _loadportModule.PortId;
-            // 2 is sent as the raw transfer status value with the carrier id for the unload
-            // report.
-            valuePairs[E87Service.LP_TRANSFER_STATUS] = 2;
+            // The unload report carries the ready-to-unload state with the carrier id.
+            valuePairs[E87Service.LP_TRANSFER_STATUS] = (int)E87LPTransferState.READY_TO_UNLOAD;
             valuePairs[E87Service.LP_CARRIER_ID] = _loadportModule.CarrierId;
             Aitex.Core.RT.Event.EV.Notify(E87Service.LPT_PortDataChange, valuePairs);
             return true;
